@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class BtnMainMenu : MonoBehaviour
+{
+	void OnClick()
+	{
+		NetworkMaster.Instance.OnEndGame();
+	}
+}
