@@ -85,7 +85,7 @@ public class Btn_SubMenu_CargoConverter : MonoBehaviour {
             btnChange.gameObject.AddComponent<ToolTip>().Text = "UUI-SM-CCModeTT";
 
             //Add PopUp menu for prod change
-            if (activeModule.ProductionType != MCargoConverter.ConType.constant)
+            if (activeModule.ProductionType != MCargoConverter.ProdType.InOut)
             {
                 pl_Product = subMenuGUI.AddPopupList("pl_Product", new Vector2(101, 1), new List<string>(), activeModule.Products[0].type.ToString()).GetComponent<UIPopupList>();
                 pl_Product.GetComponent<ToolTip>().Text = "UUI-SM-CCPChooseTT";
@@ -114,7 +114,7 @@ public class Btn_SubMenu_CargoConverter : MonoBehaviour {
 
     public void OnProductChange()
     {
-        if (activeModule.ProductionType == MCargoConverter.ConType.constant)
+        if (activeModule.ProductionType == MCargoConverter.ProdType.InOut)
             return;
 
         int chosenProductIndex = -1;

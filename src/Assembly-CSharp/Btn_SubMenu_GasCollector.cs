@@ -56,4 +56,9 @@ public class Btn_SubMenu_GasCollector : MonoBehaviour {
     {
 
     }
+
+    void OnSelfUpgrade() {
+        if (this.activeModule == null) { return; }
+        this.activeModule.Upgrade();
+    }
 }

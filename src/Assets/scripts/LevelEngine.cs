@@ -881,7 +881,7 @@ public class LevelEngine : MonoBehaviour
             Transform lineDrawer = aPatrol.FindChild("PathMarker");
             Transform curPoint = aPatrol.GetChild(aPatrol.childCount - 1);
             //add points
-            Vector3 mouseDelta = GameSettings.GetMouseDelta();
+            mouseDelta = GameSettings.GetMouseDelta();
             if (KeyCombinationsHandler.Check("MousePosVMod"))
             {
                 //set lengths change vertical

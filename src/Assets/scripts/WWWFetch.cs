@@ -45,7 +45,7 @@ public class WWWFetch : MonoBehaviour {
 	
 	void Update() {
 		if(www != null){
-			if(www.isDone){
+			if(www.isDone && string.IsNullOrEmpty(www.error)){
 				switch(mode){
 					case Mode.callback:
 						callbackOK(www);

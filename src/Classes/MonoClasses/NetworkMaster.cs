@@ -369,7 +369,7 @@ public class NetworkMaster : MonoBehaviour {
 		for (int index = 0; index < afPlayers.size; index++) {
 			// die menschen und die toten behalten wir nicht!!
 			if(afPlayers[index].playerType != AFPlayer.Type.human &&
-			   afPlayers[index].playerType != AFPlayer.Type.DEAD){
+			   afPlayers[index].PStatus != AFPlayer.Status.dead){
 				cPlayers.Add(afPlayers[index]);
 			}
 		}

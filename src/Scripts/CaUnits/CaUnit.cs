@@ -235,7 +235,7 @@ public class CaUnit : Unit {
 							DefenceActive(true);
 						}
 						
-						if(carrier.DefFormation == DimensionFormation.All){
+						if(carrier.DefFormation == MHangar.DefFormations.wall){
 							RotateTowards(carrier.DefTarget.rotation);
 						}else{
 							RotateTowards(carrier.DefTarget.position, Vector3.back);

@@ -33,6 +33,10 @@ public class RouteItem
 		RouteItemInit(0, _routeItemType, _target, 0, null, string.Empty); 
 	}
 	
+	public RouteItem(RouteItemType _routeItemType, GameObject _target, float _delay) { 
+		RouteItemInit(0, _routeItemType, _target, _delay, null, string.Empty); 
+	}
+	
 	public RouteItem(RouteItemType _routeItemType, GameObject _target, float _delay, Module _module) { 
 		RouteItemInit(0, _routeItemType, _target, _delay, _module, string.Empty); 
 	}

@@ -44,7 +44,7 @@ public class GUI_FindUnits : MonoBehaviour
 
     public void OnSelectType()
     {
-        if (UIMouseCursor.Get() == MouseCursor.Select)
+        if (UIMouseCursor.Get() >= UIMouseCursor.Mode.selectUnit && UIMouseCursor.Get() <= UIMouseCursor.Mode.selectEnemyUnit)
             return;
 
         if (localEscLevel == 0)

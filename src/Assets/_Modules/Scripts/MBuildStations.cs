@@ -154,7 +154,7 @@ public class MBuildStations : Module
 		phantomGameObject.GetComponent<Phantom>().UnitPhantom.collider.enabled = true;
 		
 		//Create the route and order the Mission .. Building
-		ParentUnit.addRoutetarget(new RouteItem(RouteItem.RouteItemType.build,
+		ParentUnit.addRoutetarget(new RouteItem(RouteItem.RouteItemType.buildStation,
 		                                        phantomGameObject,
 		                                        unitTemplate.GetCombinedBuildTime()));
 		ParentUnit.startRoute();
@@ -185,7 +185,7 @@ public class MBuildStations : Module
 		if(targetPhantom)
 		{
 			//Create the route and order the Mission .. Building
-			ParentUnit.addRoutetarget(new RouteItem(RouteItem.RouteItemType.build,
+			ParentUnit.addRoutetarget(new RouteItem(RouteItem.RouteItemType.buildStation,
 		                                        targetPhantom,
 		                                        unitTemplate.GetCombinedBuildTime()));
 			ParentUnit.startRoute();

@@ -109,7 +109,7 @@ public class MBuildUnits : Module
 			return false;
 
 		//Create the route and order the building
-		ParentUnit.addRoutetarget(new RouteItem(RouteItem.RouteItemType.buildunit,
+		ParentUnit.addRoutetarget(new RouteItem(RouteItem.RouteItemType.buildUnit,
 		                                        ((Component)unitTemplate).gameObject,
 		                                        unitTemplate.GetCombinedBuildTime(),
 		                                        this));

@@ -45,7 +45,7 @@ public class Btn_BuildMHandler : MonoBehaviour
             phantom.SetActive(false);
             activeUnitUnit.AddRouteBlock(
                 new RouteItem(moduleToBuild.GetComponent<Module>().BuildTime),
-                new RouteItem(RouteItem.RouteItemType.buildM, phantom, 0, this.activeModule, slotIndex.ToString())
+                new RouteItem(RouteItem.RouteItemType.buildModule, phantom, 0, this.activeModule, slotIndex.ToString())
             );
             activeUnitUnit.startRoute();
         }

@@ -69,7 +69,7 @@ public class Btn_BuildSHandler : MonoBehaviour
 
                                 if (newMovementTarget)
                                 {
-                                    activeUnitUnit.addRoutetarget(new RouteItem(RouteItem.RouteItemType.movementTarget, newMovementTarget, templateToBuild.GetCombinedBuildTime()));
+                                    activeUnitUnit.addRoutetarget(new RouteItem(RouteItem.RouteItemType.buildStation, newMovementTarget, templateToBuild.GetCombinedBuildTime()));
                                     activeUnitUnit.startRoute();
                                     actualPhantom = null;
                                 }
@@ -116,7 +116,7 @@ public class Btn_BuildSHandler : MonoBehaviour
                         }
                         actualPhantom.UnitPhantom.collider.enabled = true;
 
-                        activeUnitUnit.addRoutetarget(new RouteItem(RouteItem.RouteItemType.movementTarget, actualPhantom.gameObject, templateToBuild.GetCombinedBuildTime()));
+                        activeUnitUnit.addRoutetarget(new RouteItem(RouteItem.RouteItemType.buildStation, actualPhantom.gameObject, templateToBuild.GetCombinedBuildTime()));
                         activeUnitUnit.startRoute();
                         actualPhantom = null;
 

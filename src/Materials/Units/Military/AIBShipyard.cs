@@ -31,9 +31,9 @@ public class AIBShipyard : AIBehaviour
         }
     }
 
-    protected override void OnTick()
+    protected override bool OnTick()
     {
-
+        return true;
     }
 
     public Transform GetSpawnPointOf(int moduleIndex)

@@ -45,7 +45,7 @@ public class Btn_CargoTransfer : MonoBehaviour {
 						string transferDetails = amount +"|"+ (int) cargoType +"|"+ (parent.TrLimit ? "L" : "A");
 						
 						// if activeUnit is a static base
-						if ((int) activeUnitUnit.GetUnitCategory() == (int) Unit.UnitCategories.station) {
+						if ((int) activeUnitUnit.GetUnitCategory() == (int) Unit.UnitCategorys.Station) {
 						
 							if ( ! KeyCombinationsHandler.Check("AppendOrderMod")) {
 								activeUnitUnit.clearRoute();
@@ -59,7 +59,7 @@ public class Btn_CargoTransfer : MonoBehaviour {
 						// in all other cases
 						else {
 							Unit targetUnit = target.GetComponent<Unit>();
-							if (targetUnit && (int) targetUnit.GetUnitCategory() == (int) Unit.UnitCategories.station) {
+							if (targetUnit && (int) targetUnit.GetUnitCategory() == (int) Unit.UnitCategorys.Station) {
 								if ( ! KeyCombinationsHandler.Check("AppendOrderMod")) {
 									targetUnit.clearRoute();
 								}

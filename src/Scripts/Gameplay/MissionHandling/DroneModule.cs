@@ -178,7 +178,7 @@ public class DroneModule : Module
         {
             if (drones[i] != null)
             {
-                if (drones[i].GetStatus() == Drone.WorkingStatus.ready)
+                if (drones[i].GetStatus() == Drone.Status.idle)
                 {
                     drones[i].Target = waitingUnits[0];
                     waitingUnits.RemoveAt(0);

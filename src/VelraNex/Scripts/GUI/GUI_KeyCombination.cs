@@ -139,6 +139,7 @@ public class KeyCombination {
 
 	public void SetByXmlElement(System.Xml.XmlElement element) {
 		if (element.Name == KeyCombination.XmlTagName) {
+			this.id = element.GetAttribute("ID");
 			this.ctrl = (element.GetAttribute("ModCtrl") == "true") ? true : false;
 			this.shift = (element.GetAttribute("ModShift") == "true") ? true : false;
 			this.alt = (element.GetAttribute("ModAlt") == "true") ? true : false;

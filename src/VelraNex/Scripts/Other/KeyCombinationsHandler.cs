@@ -27,6 +27,7 @@ public class KeyCombinationsHandler : MonoBehaviour {
 	void Start() {
 		if (!instance) {
 			LoadDefaults();
+			LoadFrom(GameSettings.pathKeyCombinations);
 			instance = this;
 		} else {
 			Destroy(this);

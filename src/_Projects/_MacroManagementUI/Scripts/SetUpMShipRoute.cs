@@ -45,7 +45,7 @@ public class SetUpMShipRoute : MonoBehaviour {
 		
 		for (int i=0; i < this.moveTargets.Length; i++) 
 		{
-			route[i] = new RouteItem(RouteItem.RouteItemType.MovementTarget,this.moveTargets[i]);
+			route[i] = new RouteItem(RouteItem.RouteItemType.movement,this.moveTargets[i]);
 		}
 		Unit mship = ship.GetComponent<Unit>();
 		

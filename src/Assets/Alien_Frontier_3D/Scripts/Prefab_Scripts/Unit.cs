@@ -769,7 +769,7 @@ public class Unit : GamePiece {
 					}
 				}
 			}
-			else if(uGroup != null && uGroup.Formation != FormationPosition.Formations.nothing && formationRole != FormationPosition.Roles.unmoveable)
+			else if(uGroup != null && uGroup.Formation != UnitGroup.Formations.disordered && formationRole != FormationPosition.Roles.unmoveable)
 			{
 				Transform wantedPosTransform = uGroup.PositionHandler.GetUnitTransform(UGroupFPosIndex);
 				Vector3 difference = wantedPosTransform.position - transform.position;
@@ -1710,7 +1710,7 @@ public class Unit : GamePiece {
 	/// <param name='newTargets'>
 	/// All new route items to add (the block) in chronological order.
 	/// </param>
-	public void AddRouteBlock(RouteItem[] newTargets)
+	public void AddRouteBlock(params RouteItem[] newTargets)
 	{
 		if(routeTargets.Count == 0)
 		{
@@ -2425,7 +2425,7 @@ public class Unit : GamePiece {
 		int reloadWeapons = 0;
 		for(int i=0; i < weapons.Length; i++)
 		{
-			if(weapons[i] != null && (weapons[i].ReloadBy == Weapon.ReloadByModes.user))
+			if(weapons[i] != null && (weapons[i].ReloadBy == Weapon.ReloadMode.Unit))
 			{
 				reloadWeapons += weapons[i].GetMassToReload();
 			}
@@ -2438,7 +2438,7 @@ public class Unit : GamePiece {
 		int reloadWeapons = 0;
 		for(int i=0; i < weapons.Length; i++)
 		{
-			if(weapons[i] != null && (weapons[i].ReloadBy == Weapon.ReloadByModes.user))
+			if(weapons[i] != null && (weapons[i].ReloadBy == Weapon.ReloadMode.Unit))
 			{
 				weapons[i].Reload();
 			}

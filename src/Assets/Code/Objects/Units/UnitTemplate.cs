@@ -166,7 +166,7 @@ public class UnitTemplate : MonoBehaviour
 		
 		// Unit
 		BuildCondition unitBuildCondition = unitPrefab.GetComponent<Unit>().GetBuildCondition();
-		if(unitBuildCondition.ability != Module.Abilitys.NONE)
+		if(unitBuildCondition.ability != Module.Abilitys.none)
 		{
 			bool flag = false;
 			for(int i = 0 ; i < buildConditionsMeet.Length && !flag; i++)

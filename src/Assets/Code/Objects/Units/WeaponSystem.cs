@@ -240,7 +240,7 @@ public class Weapon : MonoBehaviour
 
 		if( !parentUnit.IsOperational() ) return;
 
-		if( (parentUnit.AttackMode == Unit.AttackModes.HoldFire) && !ignoreHoldFire ){
+		if( (parentUnit.AttackMode == Unit.AttackModes.holdFire) && !ignoreHoldFire ){
 			return;
 		}
 
@@ -468,7 +468,7 @@ public bool CanTransformBeDamaged(Transform t)
 	//Returns if the unit can be build with the given build conditions
 	public bool IsBuildable(BuildCondition[] buildConditionsMeet)
 	{
-		if(buildCondition.ability == Module.Abilitys.NONE)
+		if(buildCondition.ability == Module.Abilitys.none)
 			return true;
 		
 		for(int i = 0 ; i < buildConditionsMeet.Length; i++)

@@ -325,7 +325,7 @@ public class Btn_SubMenu_Route : MonoBehaviour {
 				   && oriRI.getRouteItemType() != RouteItem.RouteItemType.buildModule
 				   && oriRI.getRouteItemType() != RouteItem.RouteItemType.dummy
 				   && oriRI.getRouteItemType() != RouteItem.RouteItemType.finalizeBuild
-				   && oriRI.getRouteItemType() != RouteItem.RouteItemType.none)
+				   && oriRI.getRouteItemType() != RouteItem.RouteItemType.buildUnit)
 					activeUnitUnit.addRoutetarget(new RouteItem(oriRI));
 			}
 			// Start route

@@ -87,7 +87,7 @@ public class AIBMConstructor : AIBModule {
 					
 					GameObject buildPlaceGO = subjectAst.addPhantom(phantomGO, subjectAst.GetSlotIndexNear(destination));
 					if(buildPlaceGO) {
-						SubjectUnit.addRoutetarget( new RouteItem(RouteItem.RouteItemType.constructShipOnMounted, 
+						SubjectUnit.addRoutetarget( new RouteItem(RouteItem.RouteItemType.buildStation, 
 				                                           		buildPlaceGO, 
 				                                          		minerTemplate.GetCombinedBuildTime()
 						                                   		)
@@ -134,7 +134,7 @@ public class AIBMConstructor : AIBModule {
 			}
 			if(finaldest != Vector3.zero) {
 				phantomGO.transform.position = finaldest;
-				SubjectUnit.addRoutetarget( new RouteItem(RouteItem.RouteItemType.constructShipOnMounted, 
+				SubjectUnit.addRoutetarget( new RouteItem(RouteItem.RouteItemType.buildStation, 
 				                                          phantomGO, 
 				                                   		  minerTemplate.GetCombinedBuildTime()
 					                                     )

@@ -89,7 +89,7 @@ public class AIBScout : AIBehaviour {
 		// Create an emty Route
 		SubjectUnit.stopAll();
 		
-		SubjectUnit.addRoutetarget(new RouteItem(RouteItem.RouteItemType.move, target));
+		SubjectUnit.addRoutetarget(new RouteItem(RouteItem.RouteItemType.movement, target));
 		SubjectUnit.addRoutetarget(new RouteItem(30f));
 		
 		SubjectUnit.startRoute();

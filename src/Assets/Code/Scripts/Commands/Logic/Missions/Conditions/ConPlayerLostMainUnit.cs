@@ -17,7 +17,7 @@ public class ConPlayerLostMainUnit : Condition
 		Unit[] units = player.PlayerUnits;
 		for (int i = 0; i < units.Length; i++)
 		{
-			if (units[i].GetUnitType() == Unit.UnitType.MAIN)
+			if (units[i].GetUnitType() == Unit.UnitTypes.Mothership)
 			{
 				return false;
 			}
