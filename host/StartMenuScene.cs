@@ -46,7 +46,7 @@ public static class StartMenuScene
         UIInput playerName = InputField(startMenu, "InputPlayerName", gui, "OnSetPlayerName");
         Set(gui, "uiIPlayerName", playerName);
 
-        GameObject serverLobby = Obj("ServerLobby", root, false);
+        GameObject serverLobby = LobbyScene.Build(root, startMenu);
 
         BtnStartServer startServer = Button(startMenu, "BtnStartServer").gameObject.AddComponent<BtnStartServer>();
         Set(startServer, "serverLobby", serverLobby);
@@ -80,16 +80,17 @@ public static class StartMenuScene
         Button(startMenu, "BtnExit").gameObject.AddComponent<BtnExit>();
 
         // the version gate
-        GameObject warning = Obj("VersionWarning", root, false);
-        Label(warning, "LabelMsg", string.Empty);
         GameObject login = Obj("LoginServerHandler", root, false);
+        // the warning confirms itself when clicked (OnVersionConfirm hides the object that sent it)
+        GameObject warning = MessageButton(root, "VersionWarning", login, "OnVersionConfirm").gameObject;
+        warning.SetActive(false);
+        Label(warning, "LabelMsg", string.Empty);
         LoginServerHandler loginHandler = login.AddComponent<LoginServerHandler>();
         Set(loginHandler, "serverURLs", new[] { VersionServerURL });
         Set(loginHandler, "pingURL", "ping");
         Set(loginHandler, "getVersionURL", "getVersion");
         Set(loginHandler, "startMenu", startMenu);
         Set(loginHandler, "versionWarning", warning);
-        MessageButton(warning, "BtnConfirm", login, "OnVersionConfirm");
         MessageButton(warning, "BtnDownload", login, "OnVersionDownload");
         login.SetActive(true);
 

@@ -99,6 +99,8 @@ namespace UnityEngine
             s_InFrame = true;
             try
             {
+                // what the host did between frames counts as done in the last frame: its destroys take effect now
+                ProcessDestroys();
                 Time.BeginFrame();
                 Input.BeginFrame();
                 Guard(Network.InternalFrame);
@@ -587,6 +589,14 @@ namespace UnityEngine
                 if (!go.destroyed)
                     result.Add(go);
             return result;
+        }
+
+        // read-only walk over the live objects (no callbacks may run meanwhile)
+        internal static IEnumerable<GameObject> EachGameObject()
+        {
+            foreach (GameObject go in s_GameObjects)
+                if (!go.destroyed)
+                    yield return go;
         }
 
         internal static bool IsPrefab(GameObject go)

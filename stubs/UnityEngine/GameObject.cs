@@ -48,7 +48,7 @@ namespace UnityEngine
         {
             get
             {
-                for (Transform t = transformField; t != null; t = t.parentField)
+                for (Transform t = transformField; !ReferenceEquals(t, null); t = t.parentField)
                     if (!t.go.activeSelfField)
                         return false;
                 return true;
@@ -60,7 +60,7 @@ namespace UnityEngine
         {
             get
             {
-                for (Transform t = transformField; t != null; t = t.parentField)
+                for (Transform t = transformField; !ReferenceEquals(t, null); t = t.parentField)
                 {
                     if (ReferenceEquals(t.go, Engine.prefabRootField))
                         return true;
@@ -285,7 +285,7 @@ namespace UnityEngine
                 return null;
             bool rooted = name[0] == '/';
             string[] parts = name.Trim('/').Split('/');
-            foreach (GameObject go in Registry.LiveGameObjects())
+            foreach (GameObject go in Registry.EachGameObject())
                 if (go.activeInHierarchy && Matches(go.transformField, parts, rooted))
                     return go;
             return null;
@@ -306,7 +306,7 @@ namespace UnityEngine
 
         public static GameObject FindGameObjectWithTag(string tag)
         {
-            foreach (GameObject go in Registry.LiveGameObjects())
+            foreach (GameObject go in Registry.EachGameObject())
                 if (go.m_Tag == tag && go.activeInHierarchy)
                     return go;
             return null;
@@ -315,7 +315,7 @@ namespace UnityEngine
         public static GameObject[] FindGameObjectsWithTag(string tag)
         {
             var result = new List<GameObject>();
-            foreach (GameObject go in Registry.LiveGameObjects())
+            foreach (GameObject go in Registry.EachGameObject())
                 if (go.m_Tag == tag && go.activeInHierarchy)
                     result.Add(go);
             return result.ToArray();

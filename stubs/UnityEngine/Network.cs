@@ -38,6 +38,7 @@ namespace UnityEngine
         private static readonly List<(NetworkView view, int prefix)> s_pendingSceneViews = new List<(NetworkView, int)>();
         private static int s_sceneCounter;
         private static object s_sceneBuildMarker;
+        private static bool s_sceneBuildOpen;     // false once seen outside a scene build: the next build starts over
         private static Queue<NetworkViewID> s_instantiateIds;
 
         // ---- buffer, transport and incoming queue ----
@@ -376,7 +377,8 @@ namespace UnityEngine
                 return s_buffer.ConvertAll(m => m.ToString()).ToArray();
         }
 
-        /// <summary>Back to a fresh unconnected state without any callbacks (for tests that run several scenarios).</summary>
+        /// <summary>Back to a fresh unconnected state without any callbacks, view registry emptied (for tests that run
+        /// several scenarios; call it with Engine.Reset).</summary>
         internal static void InternalReset()
         {
             CloseTransport(false);
@@ -387,6 +389,11 @@ namespace UnityEngine
             s_levelPrefix = 0;
             s_messageQueueRunning = true;
             s_maxConnections = 32;
+            s_views.Clear();
+            s_pendingSceneViews.Clear();
+            s_sceneBuildMarker = null;
+            s_sceneBuildOpen = false;
+            s_sceneCounter = 0;
             while (s_incoming.TryDequeue(out _))
             {
             }
@@ -403,10 +410,12 @@ namespace UnityEngine
             object marker = EngineHooks.SceneBuildMarker;
             if (marker == null)
                 return;
-            if (!Equals(marker, s_sceneBuildMarker))
+            if (!s_sceneBuildOpen || !Equals(marker, s_sceneBuildMarker))
             {
+                // a new scene build: the views of the last one get their numbers, then numbering starts over
                 AssignPendingSceneIDs();
                 s_sceneBuildMarker = marker;
+                s_sceneBuildOpen = true;
                 s_sceneCounter = 0;
             }
             s_pendingSceneViews.Add((view, s_levelPrefix));
@@ -425,6 +434,8 @@ namespace UnityEngine
         /// ID are skipped), so the same scene built on every peer gives the same IDs.</summary>
         internal static void AssignPendingSceneIDs()
         {
+            if (EngineHooks.SceneBuildMarker == null)
+                s_sceneBuildOpen = false;
             if (s_pendingSceneViews.Count == 0)
                 return;
             var pending = s_pendingSceneViews.ToArray();

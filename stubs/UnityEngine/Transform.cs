@@ -52,14 +52,14 @@ namespace UnityEngine
 
         public Vector3 position
         {
-            get { return parentField == null ? m_LocalPosition : parentField.TransformPoint(m_LocalPosition); }
-            set { m_LocalPosition = parentField == null ? value : parentField.InverseTransformPoint(value); }
+            get { return ReferenceEquals(parentField, null) ? m_LocalPosition : parentField.TransformPoint(m_LocalPosition); }
+            set { m_LocalPosition = ReferenceEquals(parentField, null) ? value : parentField.InverseTransformPoint(value); }
         }
 
         public Quaternion rotation
         {
-            get { return parentField == null ? m_LocalRotation : parentField.rotation * m_LocalRotation; }
-            set { m_LocalRotation = parentField == null ? value : Quaternion.Inverse(parentField.rotation) * value; }
+            get { return ReferenceEquals(parentField, null) ? m_LocalRotation : parentField.rotation * m_LocalRotation; }
+            set { m_LocalRotation = ReferenceEquals(parentField, null) ? value : Quaternion.Inverse(parentField.rotation) * value; }
         }
 
         public Vector3 eulerAngles
@@ -70,7 +70,7 @@ namespace UnityEngine
 
         public Vector3 lossyScale
         {
-            get { return parentField == null ? m_LocalScale : Vector3.Scale(parentField.lossyScale, m_LocalScale); }
+            get { return ReferenceEquals(parentField, null) ? m_LocalScale : Vector3.Scale(parentField.lossyScale, m_LocalScale); }
         }
 
         public Vector3 forward
@@ -94,14 +94,14 @@ namespace UnityEngine
         public Vector3 TransformPoint(Vector3 position)
         {
             Vector3 p = m_LocalPosition + m_LocalRotation * Vector3.Scale(m_LocalScale, position);
-            return parentField == null ? p : parentField.TransformPoint(p);
+            return ReferenceEquals(parentField, null) ? p : parentField.TransformPoint(p);
         }
 
         public Vector3 TransformPoint(float x, float y, float z) { return TransformPoint(new Vector3(x, y, z)); }
 
         public Vector3 InverseTransformPoint(Vector3 position)
         {
-            Vector3 p = parentField == null ? position : parentField.InverseTransformPoint(position);
+            Vector3 p = ReferenceEquals(parentField, null) ? position : parentField.InverseTransformPoint(position);
             p = Quaternion.Inverse(m_LocalRotation) * (p - m_LocalPosition);
             return new Vector3(Divide(p.x, m_LocalScale.x), Divide(p.y, m_LocalScale.y), Divide(p.z, m_LocalScale.z));
         }
@@ -161,7 +161,7 @@ namespace UnityEngine
                 parent = null;
             if (ReferenceEquals(parent, parentField))
                 return;
-            for (Transform t = parent; t != null; t = t.parentField)
+            for (Transform t = parent; !ReferenceEquals(t, null); t = t.parentField)
                 if (ReferenceEquals(t, this))
                 {
                     Debug.LogError("Can't set the parent of " + name + " to one of its children");
@@ -200,7 +200,7 @@ namespace UnityEngine
             get
             {
                 Transform t = this;
-                while (t.parentField != null)
+                while (!ReferenceEquals(t.parentField, null))
                     t = t.parentField;
                 return t;
             }
@@ -212,7 +212,7 @@ namespace UnityEngine
 
         public bool IsChildOf(Transform parent)
         {
-            for (Transform t = this; t != null; t = t.parentField)
+            for (Transform t = this; !ReferenceEquals(t, null); t = t.parentField)
                 if (ReferenceEquals(t, parent))
                     return true;
             return false;

@@ -26,16 +26,30 @@ namespace UnityEngine
         private volatile bool m_done;
         private volatile string m_error;
         private byte[] m_bytes = new byte[0];
+        private readonly float m_startGameTime;
+        private readonly System.Diagnostics.Stopwatch m_realTime = System.Diagnostics.Stopwatch.StartNew();
 
         public WWW(string url)
         {
             m_url = url;
+            m_startGameTime = Time.time;
             m_task = Task.Run(() => Download());
         }
 
         public string url { get { return m_url; } }
 
-        public bool isDone { get { return m_done; } }
+        /// <summary>True once the download has finished. The game clock is simulated and runs frames faster than
+        /// real time; so that a script's time limit in game seconds still means real seconds for the download,
+        /// asking while it runs waits until as much real time has passed since the start as game time has.</summary>
+        public bool isDone
+        {
+            get
+            {
+                if (!m_done)
+                    CatchUp();
+                return m_done;
+            }
+        }
 
         public float progress { get { return m_done ? 1f : 0f; } }
 
@@ -80,6 +94,20 @@ namespace UnityEngine
             {
             }
             return m_done;
+        }
+
+        private void CatchUp()
+        {
+            double ahead = (Time.time - m_startGameTime) - m_realTime.Elapsed.TotalSeconds;
+            if (ahead <= 0)
+                return;
+            try
+            {
+                m_task.Wait(TimeSpan.FromSeconds(Math.Min(ahead, RequestTimeout.TotalSeconds)));
+            }
+            catch (AggregateException)
+            {
+            }
         }
 
         private async Task Download()
