@@ -31,7 +31,7 @@ public static class LobbyScene
         // the row of the local player
         GameObject row = Obj("PlayerRow", lobby, false);
         Label(row, "LabelPlayerName", string.Empty);
-        Popup(row, "PopupList PlayerColor", serverLobby, "OnPlayerColorChange", PlayerMaterial.validColors).isLocalized = true;
+        Popup(row, "PopupList PlayerColor", serverLobby, "OnPlayerColorChange", PlayerMaterial.validColors);
         Popup(row, "PopupList PlayerTeam", serverLobby, "OnPlayerTeamChange", "-", "1", "2", "3", "4");
         Popup(row, "PopupList PlayerSpawn", serverLobby, "OnPlayerSpawnChange", "1", "2", "3", "4", "5", "6", "7", "8");
         Toggle(row, "CBPlayerReady", serverLobby, "OnTogglePlayerReady");
@@ -50,8 +50,8 @@ public static class LobbyScene
         GameObject computer = Obj("PlayerRowComputer", lobby, false);
         ComputerPRowHandler handler = computer.AddComponent<ComputerPRowHandler>();
         Set(handler, "serverlobby", serverLobby);
-        Popup(computer, "PopupList Difficulty", handler, "OnDifficultyChange", "Pirate", "Easy", "Normal", "Hard").isLocalized = true;
-        Popup(computer, "PopupList PlayerColor", handler, "OnColorChange", PlayerMaterial.validColors).isLocalized = true;
+        Popup(computer, "PopupList Difficulty", handler, "OnDifficultyChange", "Pirate", "Easy", "Normal", "Hard");
+        Popup(computer, "PopupList PlayerColor", handler, "OnColorChange", PlayerMaterial.validColors);
         Popup(computer, "PopupList PlayerTeam", handler, "OnTeamChange", "-", "1", "2", "3", "4");
         Popup(computer, "PopupList PlayerSpawn", handler, "OnSpawnChange", "1", "2", "3", "4", "5", "6", "7", "8");
         Set(serverLobby, "playerRowDummyComputer", computer);
@@ -69,7 +69,6 @@ public static class LobbyScene
 
         // map and mission choice
         UIPopupList map = Popup(lobby, "PopupList Map", serverLobby, "OnMapChange");
-        map.isLocalized = true;
         Label(map.gameObject, "LabelMapDesc", string.Empty);
         Obj("MapImg", map.gameObject).AddComponent<UITexture>();
         Set(serverLobby, "popupMap", map.gameObject);
@@ -77,7 +76,6 @@ public static class LobbyScene
         mapDefault.name = "MapDefault";
         Set(serverLobby, "mapDefaultTex", mapDefault);
         UIPopupList mission = Popup(lobby, "PopupList Mission", serverLobby, "OnMissionChange");
-        mission.isLocalized = true;
         Set(serverLobby, "plMission", mission);
         Set(serverLobby, "labMissionDesc", Label(lobby, "LabelMissionDesc", string.Empty));
 

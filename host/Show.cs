@@ -45,6 +45,31 @@ public static class Show
         if (popup != null) sb.Append(" [popup \"").Append(popup.value).Append("\" of ").Append(string.Join("|", popup.items)).Append(']');
         UISprite sprite = go.GetComponent<UISprite>();
         if (sprite != null && !string.IsNullOrEmpty(sprite.spriteName)) sb.Append(" [sprite ").Append(sprite.spriteName).Append(']');
+        UITexture texture = go.GetComponent<UITexture>();
+        if (texture != null && texture.mainTexture != null)
+        {
+            Texture tex = texture.mainTexture;
+            sb.Append(" [texture ").Append(string.IsNullOrEmpty(tex.name) ? "" : tex.name + " ").Append(tex.width).Append('x').Append(tex.height).Append(']');
+        }
+        // the network master's players (AFPlayer): name, type, colour, team, spawn point, status
+        NetworkMaster master = go.GetComponent<NetworkMaster>();
+        if (master != null)
+            foreach (AFPlayer p in master.GetAllPlayer())
+                sb.Append(" [player ").Append(p.PlayerName).Append(' ').Append(p.playerType).Append(' ').Append(p.PColor)
+                  .Append(" team ").Append(p.TeamID).Append(" spawn ").Append(p.Spawnpoint).Append(' ').Append(p.PStatus).Append(']');
+        // in the game: a tooltip's text, a map piece's (unit, asteroid, ...) name, place and owner, the camera rig's view
+        ToolTip tip = go.GetComponent<ToolTip>();
+        if (tip != null && !string.IsNullOrEmpty(tip.Text)) sb.Append(" [tip \"").Append(tip.ParsedText.Replace('\n', ' ')).Append("\"]");
+        GamePiece piece = go.GetComponent<GamePiece>();
+        if (piece != null)
+            sb.Append(" [").Append(piece is Unit ? ((Unit)piece).unitName + " " : "").Append("at ").Append(go.transform.position.ToString("F0"))
+              .Append(piece.Owner != null ? " of " + piece.Owner.PlayerName : "").Append(']');
+        CamMovement cam = go.GetComponent<CamMovement>();
+        if (cam != null)
+            sb.Append(" [centre ").Append(go.transform.position.ToString("F0")).Append(" turn ").Append(go.transform.eulerAngles.ToString("F0"))
+              .Append(" distance ").Append(cam.cammera.transform.localPosition.magnitude.ToString("F0", CultureInfo.InvariantCulture)).Append(']');
+        AudioSource audio = go.GetComponent<AudioSource>();
+        if (audio != null) sb.Append(" [volume ").Append(audio.volume.ToString("0.00", CultureInfo.InvariantCulture)).Append(']');
         return sb.ToString();
     }
 

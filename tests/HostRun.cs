@@ -17,6 +17,9 @@ public sealed class HostRun : IDisposable
         Env["AF_VERSION_SERVER"] = "http://127.0.0.1:9/";   // nothing listens there
     }
 
+    // the saved PlayerPrefs, one "type<TAB>key<TAB>value" line each
+    public string Prefs => File.ReadAllText(Env["UNITY_PLAYERPREFS"]);
+
     public string Run(string commands, int timeoutMs = 60000)
     {
         var psi = new ProcessStartInfo("dotnet", Quote(Built("host", "Host")))

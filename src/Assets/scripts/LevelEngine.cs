@@ -344,7 +344,7 @@ public class LevelEngine : MonoBehaviour
         }
 
         //if esc or mouse clicked not at gui else if camera is not following
-        if (Input.GetKeyDown(KeyCode.Escape) || (inputIsSelect && !CursorOverGUIHandler.CursorOverGUI))
+        if ((Input.GetKeyDown(KeyCode.Escape) && escapeLevel > 0) || (inputIsSelect && !CursorOverGUIHandler.CursorOverGUI))
         {
             EscLevelDown();
             return;

@@ -368,7 +368,7 @@ public class NetworkMaster : MonoBehaviour {
 		BetterList<AFPlayer> cPlayers = new BetterList<AFPlayer> ();
 		for (int index = 0; index < afPlayers.size; index++) {
 			// die menschen und die toten behalten wir nicht!!
-			if(afPlayers[index].playerType != AFPlayer.Type.human &&
+			if(afPlayers[index].playerType != AFPlayer.Type.human && !afPlayers[index].IsEnviroment() &&
 			   afPlayers[index].PStatus != AFPlayer.Status.dead){
 				cPlayers.Add(afPlayers[index]);
 			}

@@ -139,6 +139,7 @@ public class LoginServerHandler : MonoBehaviour {
 		}else{
 			Debug.Log("Server timeout: "+availableServer);
 		}
+		startMenu.SetActive(true);
 	}
 	
 	/// <summary>
