@@ -4,6 +4,7 @@ public class BtnMainMenu : MonoBehaviour
 {
 	void OnClick()
 	{
+		Time.timeScale = LevelEngine.currentTimeScale;
 		NetworkMaster.Instance.OnEndGame();
 	}
 }
