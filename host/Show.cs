@@ -63,14 +63,45 @@ public static class Show
         GamePiece piece = go.GetComponent<GamePiece>();
         if (piece != null)
             sb.Append(" [").Append(piece is Unit ? ((Unit)piece).unitName + " " : "").Append("at ").Append(go.transform.position.ToString("F0"))
-              .Append(piece.Owner != null ? " of " + piece.Owner.PlayerName : "").Append(']');
+              .Append(piece.Owner != null ? " of " + piece.Owner.PlayerName : "").Append(Cargo(piece as Unit)).Append(']');
         CamMovement cam = go.GetComponent<CamMovement>();
         if (cam != null)
             sb.Append(" [centre ").Append(go.transform.position.ToString("F0")).Append(" turn ").Append(go.transform.eulerAngles.ToString("F0"))
               .Append(" distance ").Append(cam.cammera.transform.localPosition.magnitude.ToString("F0", CultureInfo.InvariantCulture)).Append(']');
         AudioSource audio = go.GetComponent<AudioSource>();
         if (audio != null) sb.Append(" [volume ").Append(audio.volume.ToString("0.00", CultureInfo.InvariantCulture)).Append(']');
+        if (Spawned.Contains(go)) sb.Append(Inspector(go));
         return sb.ToString();
+    }
+
+    // the objects made by the host's `spawn`, for the scripts a scene author attaches
+    public static readonly System.Collections.Generic.HashSet<GameObject> Spawned = new System.Collections.Generic.HashSet<GameObject>();
+
+    // what the inspector shows of a spawned object: place, turn, speed, a camera's wireframe render, its scripts' public fields
+    static string Inspector(GameObject go)
+    {
+        StringBuilder sb = new StringBuilder(" [at ").Append(go.transform.position.ToString("F1")).Append(" turn ").Append(go.transform.eulerAngles.ToString("F0"));
+        if (go.rigidbody != null) sb.Append(" speed ").Append(go.rigidbody.velocity.magnitude.ToString("0.0", CultureInfo.InvariantCulture));
+        Camera camera = go.GetComponent<Camera>();
+        if (camera != null && camera.renderedWireframe) sb.Append(" wireframe");
+        foreach (MonoBehaviour mb in go.GetComponents<MonoBehaviour>())
+            foreach (System.Reflection.FieldInfo f in mb.GetType().GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public))
+            {
+                object v = f.GetValue(mb);
+                UnityEngine.Object o = v as UnityEngine.Object;
+                sb.Append(", ").Append(f.Name).Append(' ').Append(v == null || o is not null ? (o ? o.name : "none") : Convert.ToString(v, CultureInfo.InvariantCulture));
+            }
+        return sb.Append(']').ToString();
+    }
+
+    // a unit's cargo: ", cargo Mass 2000 ..."
+    static string Cargo(Unit u)
+    {
+        if (u == null || u.getModules() == null) return string.Empty;
+        StringBuilder sb = new StringBuilder();
+        foreach (MCargo.CargoBox box in u.GetCargo())
+            if (box.Amount != 0) sb.Append(' ').Append(box.type).Append(' ').Append(box.Amount);
+        return sb.Length > 0 ? ", cargo" + sb : string.Empty;
     }
 
     static string ColorName(Color c)

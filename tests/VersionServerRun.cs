@@ -4,6 +4,7 @@ using System.Diagnostics;
 public sealed class VersionServerRun : IDisposable
 {
     readonly Process process;
+    readonly string file;
     public readonly string Url;
 
     public VersionServerRun(string versionsXml = null, int delayMs = 0)
@@ -11,7 +12,7 @@ public sealed class VersionServerRun : IDisposable
         string args = "\"" + HostRun.Built("stubs/VersionServer", "VersionServer") + "\" 0";
         if (versionsXml != null)
         {
-            string file = Path.Combine(Path.GetTempPath(), "af-versions-" + Guid.NewGuid().ToString("N") + ".xml");
+            file = Path.Combine(Path.GetTempPath(), "af-versions-" + Guid.NewGuid().ToString("N") + ".xml");
             File.WriteAllText(file, versionsXml);
             args += " \"" + file + "\"";
         }
@@ -26,5 +27,6 @@ public sealed class VersionServerRun : IDisposable
     {
         try { process.Kill(true); } catch (InvalidOperationException) { }
         process.Dispose();
+        if (file != null) File.Delete(file);
     }
 }

@@ -1,6 +1,7 @@
 // Stand-in for Unity's Camera (UnityEngine): projection maths over Screen.width x Screen.height, nothing is drawn.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -161,6 +162,28 @@ namespace UnityEngine
         public Vector3 ViewportToScreenPoint(Vector3 position)
         {
             return new Vector3(position.x * pixelWidth, position.y * pixelHeight, position.z);
+        }
+
+        // GL.wireframe while this camera rendered last (between its scripts' OnPreRender and OnPostRender).
+        internal bool renderedWireframe;
+
+        // Each frame after LateUpdate: the live cameras by depth render; nothing is drawn, but the scripts on a
+        // camera's object get OnPreRender before and OnPostRender after.
+        internal static void InternalRender()
+        {
+            foreach (Camera cam in allCameras.OrderBy(c => c.depth))
+            {
+                SendRender(cam, "OnPreRender");
+                cam.renderedWireframe = GL.wireframe;
+                SendRender(cam, "OnPostRender");
+            }
+        }
+
+        private static void SendRender(Camera cam, string message)
+        {
+            foreach (MonoBehaviour mb in cam.GetComponents<MonoBehaviour>())
+                if (mb.enableState && !mb.destroyed)
+                    Messages.Call(mb, Messages.Find(mb.GetType(), message));
         }
 
         internal bool IsLive

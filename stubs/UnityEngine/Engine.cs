@@ -73,7 +73,7 @@ namespace UnityEngine
                 DoLoadScene(name);
         }
 
-        // Application.LoadLevel: at the end of the current frame (or of the next one, outside a frame)
+        // Application.LoadLevel: at the end of the current frame (outside a frame: before the next one)
         internal static void RequestLoad(string name)
         {
             s_PendingScene = name;
@@ -91,7 +91,8 @@ namespace UnityEngine
         }
 
         // One frame: input edges, network, FixedUpdate steps (with physics), Start, Update, OnMouse*, Invoke timers,
-        // LateUpdate, OnGUI, then the destroys of this frame and a pending scene load.
+        // LateUpdate, the cameras' render (OnPreRender/OnPostRender), OnGUI, then the destroys of this frame and a
+        // pending scene load.
         public static void Frame()
         {
             if (s_InFrame)
@@ -99,8 +100,9 @@ namespace UnityEngine
             s_InFrame = true;
             try
             {
-                // what the host did between frames counts as done in the last frame: its destroys take effect now
-                ProcessDestroys();
+                // what the host did between frames counts as done in the last frame: its destroys and scene load
+                // take effect now
+                EndOfFrame();
                 Time.BeginFrame();
                 Input.BeginFrame();
                 Guard(Network.InternalFrame);
@@ -131,6 +133,7 @@ namespace UnityEngine
                 Guard(Physics.InternalMouseStep);
                 RunInvokes();
                 RunPhase(Messages.LateUpdate);
+                Guard(Camera.InternalRender);
                 Guard(GUI.InternalBeginFrame);
                 RunPhase(Messages.OnGUI);
                 EndOfFrame();
