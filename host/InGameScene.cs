@@ -117,7 +117,7 @@ public static class InGameScene
         Set(levelEngine, "stratIcons", stratIcons);
         Set(levelEngine, "selectionBox", selectionBox);
         Set(levelEngine, "patrolsRoot", Obj("Patrols").transform);
-        Set(levelEngine, "movementTargetPrefab", Prefabs.MovementTarget);
+        Set(levelEngine, "movementTargetPrefab", Prefabs.MoveTarget);
         Set(levelEngine, "partolPathPrefab", Prefabs.PatrolPath);
         Set(levelEngine, "groupHandlePrefab", Prefabs.GroupHandle);
         GameObject player = Obj("Player");
@@ -244,6 +244,7 @@ public static class InGameScene
         Set(groupGUI, "camMovement", camMovement);
         Set(groupGUI, "unitGUI", unitGUI);
         GameObject unitBtn = EmptyButton(go, "BtnUnitEmpty");
+        unitBtn.GetComponent<ToolTip>().parseValues = true;
         Btn_GroupUnitSelect select = unitBtn.AddComponent<Btn_GroupUnitSelect>();
         Set(select, "groupGUI", groupGUI);
         Set(select, "camMovement", camMovement);
@@ -272,6 +273,7 @@ public static class InGameScene
         foreach (string size in new[] { "SizeS", "SizeN", "SizeL" })
             EventDelegate.Add(Button(sizes, "btn_FU_" + size).gameObject.AddComponent<UIEventTrigger>().onClick, new EventDelegate(find, "OnSelectSize"));
         GameObject unitBtn = EmptyButton(go, "BtnUnitEmpty");
+        unitBtn.GetComponent<ToolTip>().parseValues = true;
         UIButtonMessage msg = unitBtn.AddComponent<UIButtonMessage>();
         msg.target = go;
         msg.functionName = "OnUnitClicked";

@@ -9,7 +9,7 @@ public static class Prefabs
 {
     // made once, kept over scene loads under the engine's prefab root
     static bool built;
-    public static GameObject RadiusInd, Explosion, Engine, MovementTarget, FormationTarget, PatrolPath, GroupHandle,
+    public static GameObject RadiusInd, Explosion, EngineFx, MoveTarget, FormationTarget, PatrolPath, GroupHandle,
         Phantom, Spawnpoint, Asteroid, AsteroidSpawn, Nebula, Beacon;
     public static Material Rock;
     public static readonly Material[] PlayerMats = new Material[8];
@@ -27,13 +27,13 @@ public static class Prefabs
         RadiusInd.AddComponent<MeshRenderer>().sharedMaterial = Mat("RadiusInd");
         Explosion = Prefab("Explosion");
         Explosion.AddComponent<ParticleSystem>();
-        Engine = Prefab("Engine");
-        Engine.AddComponent<ParticleSystem>();
+        EngineFx = Prefab("Engine");
+        EngineFx.AddComponent<ParticleSystem>();
 
-        MovementTarget = Prefab("MovementTarget");
-        MakeMovementTarget(MovementTarget, global::MovementTarget.MovementType.single);
+        MoveTarget = Prefab("MovementTarget");
+        MakeMovementTarget(MoveTarget, MovementTarget.MovementType.single);
         FormationTarget = Prefab("FormationTarget");
-        MakeMovementTarget(FormationTarget, global::MovementTarget.MovementType.formationLocation);
+        MakeMovementTarget(FormationTarget, MovementTarget.MovementType.formationLocation);
         FormationTarget.tag = "FormationTarget";
         PatrolPath = Prefab("PatrolPath");
         PatrolPath.AddComponent<LineRenderer>().SetVertexCount(50);
@@ -48,16 +48,16 @@ public static class Prefabs
         Set(Phantom.GetComponent<Phantom>(), "phantomMatBlocked", Mat("PhantomBlocked"));
 
         Spawnpoint = Prefab("Spawnpoint");
-        Spawnpoint.AddComponent<NetworkView>();
+        NetView(Spawnpoint);
         Asteroid = AsteroidPrefab("Asteroid_01");
         AsteroidSpawn = AsteroidPrefab("AsteroidSpawn");
         Nebula = Prefab("Nebula_01");
-        Nebula.AddComponent<NetworkView>();
+        NetView(Nebula);
         Piece<Nebula>(Nebula, 40f, GamePiece.FoWModes.visible);
         Obj("LowRes", Nebula).AddComponent<ParticleSystem>();
         Obj("HighRes", Nebula).AddComponent<ParticleSystem>();
         Beacon = Prefab("Beacon");
-        Beacon.AddComponent<NetworkView>();
+        NetView(Beacon);
         Body(Beacon, 3f, 1);
         Piece<MissionObject>(Beacon, 3f, GamePiece.FoWModes.visible);
 
@@ -127,7 +127,7 @@ public static class Prefabs
         GameObject[] clearPath = { Obj("ClearPoint1", shipyard), Obj("ClearPoint2", shipyard) };
         clearPath[0].transform.localPosition = new Vector3(0, 0, 20);
         clearPath[1].transform.localPosition = new Vector3(0, 0, 40);
-        foreach (GameObject p in clearPath) MakeMovementTarget(p, global::MovementTarget.MovementType.single);
+        foreach (GameObject p in clearPath) MakeMovementTarget(p, MovementTarget.MovementType.single);
         Set(shipyard.GetComponent<MBuildUnits>(), "clearPointPath", clearPath);
         GameObject constructor = ModulePrefab<MBuildStations>("Constructor_L", "SizeL", Module.Abilitys.buildStations, false,
             ("buildableTemplates", TemplatesOf("MiningStation", "GasStation", "Factory")));
@@ -142,7 +142,7 @@ public static class Prefabs
     // a system message of GUI_SysMessageHandler: its tooltip holds the text ("KEY|values")
     public static GameObject SysMessage(string key)
     {
-        foreach (Transform t in global::UnityEngine.Engine.PrefabRoot.transform)
+        foreach (Transform t in Engine.PrefabRoot.transform)
             if (t.name == "SysMsg " + key) return t.gameObject;
         GameObject go = Prefab("SysMsg " + key);
         go.AddComponent<BoxCollider>();
@@ -166,6 +166,12 @@ public static class Prefabs
         Material m = new Material(Shader.Find("Diffuse"));
         m.name = name;
         return m;
+    }
+
+    // a NetworkView that keeps the object's place in step on every peer (what Unity gives a new NetworkView)
+    static void NetView(GameObject go)
+    {
+        go.AddComponent<NetworkView>().observed = go.transform;
     }
 
     // a collider and a renderer with that many blank materials
@@ -205,7 +211,7 @@ public static class Prefabs
     {
         GameObject go = Prefab(name);
         go.tag = "Asteroid";
-        go.AddComponent<NetworkView>();
+        NetView(go);
         Body(go, 16f, 1).GetComponent<Renderer>().sharedMaterial = Rock;
         Set(Piece<Asteroid>(go, 10f, GamePiece.FoWModes.visible), "stationSlots", Points(go, "StationSlot", 3));
         return go;
@@ -242,7 +248,7 @@ public static class Prefabs
         GameObject go = Prefab(name);
         bool caUnit = category == Unit.UnitCategorys.CaUnit;
         go.tag = caUnit ? "CaUnit" : "Unit";
-        go.AddComponent<NetworkView>();
+        NetView(go);
         Body(go, radius * 1.5f, 1);
         Unit u = caUnit ? Piece<CaUnit>(go, radius, GamePiece.FoWModes.fow) : Piece<Unit>(go, radius, GamePiece.FoWModes.fow);
         Set(u, "unitClass", unitClass);
@@ -278,7 +284,7 @@ public static class Prefabs
         Set(t, "formationRole", role);
         Set(t, "positioningRule", rule);
         Set(t, "unitPrefab", unit);
-        Set(t, "enginePrefab", unit.GetComponent<Unit>().engineSlots.Length > 0 ? Engine : null);
+        Set(t, "enginePrefab", unit.GetComponent<Unit>().engineSlots.Length > 0 ? EngineFx : null);
         Set(t, "modulesPrefabs", modules);
         Set(t, "weaponsPrefabs", weapons);
         Templates[key] = go;
@@ -299,7 +305,7 @@ public static class Prefabs
     // a module prefab (made once a name); ability serialized to match its class, the size as tag
     static GameObject ModulePrefab<T>(string name, string size, Module.Abilitys ability, bool particles, params (string field, object value)[] fields) where T : Module
     {
-        foreach (Transform t in global::UnityEngine.Engine.PrefabRoot.transform)
+        foreach (Transform t in Engine.PrefabRoot.transform)
             if (t.name == name) return t.gameObject;
         GameObject go = Prefab(name);
         go.tag = size;
@@ -323,7 +329,7 @@ public static class Prefabs
     {
         GameObject drone = Prefab(name + "Drone");
         drone.tag = "Drone";
-        drone.AddComponent<NetworkView>();
+        NetView(drone);
         Body(drone, 1f, 1);
         Drone d = Piece<Drone>(drone, 0.5f, GamePiece.FoWModes.fow);
         Set(d, "explosionPrefab", Explosion);

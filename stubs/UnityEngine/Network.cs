@@ -11,7 +11,9 @@ namespace UnityEngine
     /// One process is the server (InitializeServer), a client (Connect) or unconnected. Everything the scripts do
     /// runs on the main thread; a server listens on 127.0.0.1 at its port and joiners connect over TCP. What arrives
     /// from other processes, and the connection events, wait in a queue that Engine.Frame drains through
-    /// InternalFrame. The server keeps the buffered RPCs and instantiations, in order, and replays them to a joiner.
+    /// InternalFrame; what this peer sends goes out there too (before and after), what one frame sent in one packet.
+    /// The server keeps the buffered RPCs and instantiations, in order, and replays them to a joiner. Views whose
+    /// observed component is a Transform send its state to the other peers (state synchronization).
     /// </summary>
     public sealed class Network
     {
@@ -27,6 +29,12 @@ namespace UnityEngine
         private static int s_listenPort;
         private static int s_levelPrefix;
         private static bool s_messageQueueRunning = true;
+        private static bool s_levelLoadSeen;       // messages waited for a level load: they wait for its Start too
+        private static float s_sendRate = 15f;
+        private static double s_nextStateSend;
+        private static volatile bool s_resendStates;
+        private static readonly Dictionary<NetworkView, (Vector3 position, Quaternion rotation, Vector3 scale)> s_sentStates =
+            new Dictionary<NetworkView, (Vector3, Quaternion, Vector3)>();
         private static volatile int s_session;
         private static int s_allocated;
         private static readonly HashSet<int> s_disabledGroups = new HashSet<int>();
@@ -48,6 +56,7 @@ namespace UnityEngine
         private static NetListener s_listener;
         private static int s_nextPlayer = 1;
         private static readonly ConcurrentQueue<(int session, Action action)> s_incoming = new ConcurrentQueue<(int, Action)>();
+        private static readonly object s_incomingLock = new object();
 
         private sealed class NoArgument
         {
@@ -97,6 +106,13 @@ namespace UnityEngine
         }
 
         public static double time { get { return s_clock.Elapsed.TotalSeconds; } }
+
+        /// <summary>How often a second the observed Transforms of this peer's views are sent (if they changed).</summary>
+        public static float sendRate
+        {
+            get { return s_sendRate; }
+            set { s_sendRate = value; }
+        }
 
         public static int GetLastPing(NetworkPlayer player)
         {
@@ -189,7 +205,7 @@ namespace UnityEngine
             }
             Enqueue(session, () => BroadcastScripts("OnConnectedToServer", NoArg));
             connection.StartReading(
-                m => Enqueue(session, () => ClientReceive(m)),
+                packet => EnqueuePacket(session, packet, m => () => ClientReceive(m)),
                 () => Enqueue(session, () => ClientLost(NetworkDisconnection.LostConnection)));
             return NetworkConnectionError.NoError;
         }
@@ -233,7 +249,7 @@ namespace UnityEngine
                 if (connection == null)
                     return;
                 if (sendDisconnectionNotification)
-                    connection.Send(new NetMessage { kind = NetMessageKind.Bye, sender = s_playerIndex });
+                    connection.SendNow(new NetMessage { kind = NetMessageKind.Bye, sender = s_playerIndex });
                 connection.Close();
                 Enqueue(s_session, () => BroadcastScripts("OnPlayerDisconnected", target));
             }
@@ -347,11 +363,23 @@ namespace UnityEngine
         // ================================================================ hooks for the engine, NetworkView and tests
 
         /// <summary>Called by Engine.Frame once a frame: gives pending scene views their IDs, then runs what came in
-        /// (connection events, RPCs, instantiations, destroys) while the message queue runs and no level load waits.</summary>
+        /// (connection events, RPCs, instantiations, destroys) while the message queue runs and no level load waits.
+        /// What waited for a level load waits one frame more, so that the loaded level's scripts have started first
+        /// (as the level has in Unity by the time the next messages come in).</summary>
         internal static void InternalFrame()
         {
             AssignPendingSceneIDs();
-            int count = s_incoming.Count;
+            FlushAll();
+            if (EngineHooks.LevelLoadPending)
+                s_levelLoadSeen = true;
+            else if (s_levelLoadSeen)
+            {
+                s_levelLoadSeen = false;
+                return;
+            }
+            int count;
+            lock (s_incomingLock)
+                count = s_incoming.Count;
             while (count-- > 0 && s_messageQueueRunning && !EngineHooks.LevelLoadPending)
             {
                 (int session, Action action) item;
@@ -367,7 +395,61 @@ namespace UnityEngine
                 {
                     Debug.LogException(e);
                 }
+                if (EngineHooks.LevelLoadPending)
+                    s_levelLoadSeen = true;
             }
+            SendStates();
+            FlushAll();
+        }
+
+        /// <summary>State synchronization: each view of this peer whose observed component is a Transform (and whose
+        /// synchronization is not Off) sends position, rotation and scale to the other peers when they changed, at
+        /// most sendRate times a second (unscaled game time); a joiner gets every state anew.</summary>
+        private static void SendStates()
+        {
+            if (s_peerType == NetworkPeerType.Disconnected || Time.realtimeSinceStartup < s_nextStateSend)
+                return;
+            s_nextStateSend = Time.realtimeSinceStartup + 1.0 / Math.Max(1f, s_sendRate);
+            if (s_resendStates)
+            {
+                s_resendStates = false;
+                s_sentStates.Clear();
+            }
+            foreach (NetworkView view in new List<NetworkView>(s_views.Values))
+            {
+                var t = view != null ? view.observed as Transform : null;
+                if (t == null || view.stateSynchronization == NetworkStateSynchronization.Off || !view.isMine
+                    || !view.enabled || !view.gameObject.activeInHierarchy || !IsSendingEnabled(view.group))
+                    continue;
+                var state = (t.position, t.rotation, t.localScale);
+                (Vector3 position, Quaternion rotation, Vector3 scale) sent;
+                if (s_sentStates.TryGetValue(view, out sent) && sent.position == state.position
+                    && sent.rotation == state.rotation && sent.scale == state.localScale)
+                    continue;
+                s_sentStates[view] = state;
+                Transmit(new NetMessage
+                {
+                    kind = NetMessageKind.State,
+                    sender = s_playerIndex,
+                    group = view.group,
+                    viewID = view.viewID,
+                    position = state.position,
+                    rotation = state.rotation,
+                    args = new object[] { state.localScale },
+                }, false, -1);
+            }
+        }
+
+        private static void ApplyState(NetMessage m)
+        {
+            NetworkView view = FindView(m.viewID);
+            var t = view != null ? view.observed as Transform : null;
+            if (t == null || view.stateSynchronization == NetworkStateSynchronization.Off)
+                return;
+            t.position = m.position;
+            t.rotation = m.rotation;
+            if (m.args.Length > 0 && m.args[0] is Vector3)
+                t.localScale = (Vector3)m.args[0];
         }
 
         /// <summary>The buffered calls in order, one line each (for tests).</summary>
@@ -388,6 +470,9 @@ namespace UnityEngine
                 s_disabledPlayerGroups.Clear();
             s_levelPrefix = 0;
             s_messageQueueRunning = true;
+            s_levelLoadSeen = false;
+            s_sentStates.Clear();
+            s_nextStateSend = 0;
             s_maxConnections = 32;
             s_views.Clear();
             s_pendingSceneViews.Clear();
@@ -423,6 +508,7 @@ namespace UnityEngine
 
         internal static void OnViewRemoved(NetworkView view)
         {
+            s_sentStates.Remove(view);
             s_pendingSceneViews.RemoveAll(p => ReferenceEquals(p.view, view));
             NetworkViewID id = view.rawViewID;
             NetworkView registered;
@@ -578,11 +664,35 @@ namespace UnityEngine
 
         private static void Enqueue(int session, Action action)
         {
-            s_incoming.Enqueue((session, action));
+            lock (s_incomingLock)
+                s_incoming.Enqueue((session, action));
+        }
+
+        // a packet's messages wait in the queue together: a frame runs all of them or none (unless the queue stops)
+        private static void EnqueuePacket(int session, List<NetMessage> packet, Func<NetMessage, Action> run)
+        {
+            lock (s_incomingLock)
+                foreach (NetMessage m in packet)
+                    s_incoming.Enqueue((session, run(m)));
+        }
+
+        /// <summary>Sends what this peer queued since the last time, one packet to each connection.</summary>
+        private static void FlushAll()
+        {
+            List<NetConnection> connections;
+            lock (s_sync)
+            {
+                connections = new List<NetConnection>(s_clients);
+                if (s_server != null)
+                    connections.Add(s_server);
+            }
+            foreach (NetConnection c in connections)
+                c.Flush();
         }
 
         private static int StartSession()
         {
+            s_resendStates = true;
             lock (s_sync)
             {
                 s_session++;
@@ -620,13 +730,13 @@ namespace UnityEngine
             foreach (NetConnection c in clients)
             {
                 if (sayBye)
-                    c.Send(bye);
+                    c.SendNow(bye);
                 c.Close();
             }
             if (server != null)
             {
                 if (sayBye)
-                    server.Send(bye);
+                    server.SendNow(bye);
                 server.Close();
             }
             if (s_listener != null)
@@ -783,19 +893,21 @@ namespace UnityEngine
                 }
                 if (s_maxConnections <= 0 || s_clients.Count >= s_maxConnections)
                 {
-                    connection.Send(new NetMessage { kind = NetMessageKind.Refused, group = (int)NetworkConnectionError.TooManyConnectedPlayers });
+                    connection.SendNow(new NetMessage { kind = NetMessageKind.Refused, group = (int)NetworkConnectionError.TooManyConnectedPlayers });
                     connection.Close();
                     return;
                 }
                 connection.playerIndex = s_nextPlayer++;
-                connection.Send(new NetMessage { kind = NetMessageKind.Welcome, target = connection.playerIndex });
+                connection.SendNow(new NetMessage { kind = NetMessageKind.Welcome, target = connection.playerIndex });
                 foreach (NetMessage m in s_buffer)
                     connection.Send(m);
+                connection.Flush();
                 s_clients.Add(connection);
+                s_resendStates = true;
                 var joiner = new NetworkPlayer(connection.playerIndex);
                 Enqueue(session, () => BroadcastScripts("OnPlayerConnected", joiner));
                 connection.StartReading(
-                    m => Enqueue(session, () => ServerReceive(connection, m)),
+                    packet => EnqueuePacket(session, packet, m => () => ServerReceive(connection, m)),
                     () => Enqueue(session, () => ClientGone(connection)));
             }
         }
@@ -829,6 +941,10 @@ namespace UnityEngine
                     break;
                 case NetMessageKind.Destroy:
                     ExecuteDestroy(m, from.playerIndex);
+                    break;
+                case NetMessageKind.State:
+                    Transmit(m, false, from.playerIndex);
+                    ApplyState(m);
                     break;
                 case NetMessageKind.RemoveRpcs:
                     lock (s_sync)
@@ -864,6 +980,9 @@ namespace UnityEngine
                     break;
                 case NetMessageKind.Destroy:
                     ExecuteDestroy(m, -1);
+                    break;
+                case NetMessageKind.State:
+                    ApplyState(m);
                     break;
                 case NetMessageKind.Bye:
                     ClientLost(NetworkDisconnection.Disconnected);

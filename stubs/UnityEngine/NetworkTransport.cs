@@ -18,6 +18,7 @@ namespace UnityEngine
         Destroy = 5,        // viewIDs: the views of the destroyed object
         RemoveRpcs = 6,     // client -> server: what RemoveRPCs(...) removes ('filter')
         Bye = 7,            // the other side closes the connection on purpose
+        State = 8,          // state synchronization: the observed Transform of viewID (position, rotation, scale in args)
     }
 
     /// <summary>One network message; the server keeps buffered RPCs and instantiations as these, in order.</summary>
@@ -200,12 +201,15 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>One TCP connection to another peer: length-prefixed messages; a background thread reads.</summary>
+    /// <summary>One TCP connection to another peer. Messages are queued and go out together with Flush, as one
+    /// length-prefixed packet, so that the other side runs what one frame sent in one go (as Unity's network update
+    /// does); a background thread reads.</summary>
     internal sealed class NetConnection
     {
         private readonly TcpClient m_client;
         private readonly NetworkStream m_stream;
         private readonly object m_writeLock = new object();
+        private readonly List<NetMessage> m_outgoing = new List<NetMessage>();
         private volatile bool m_closed;
 
         public int playerIndex;
@@ -233,39 +237,72 @@ namespace UnityEngine
 
         internal bool closed { get { return m_closed; } }
 
-        /// <summary>Writes one message; false if the connection is gone.</summary>
+        /// <summary>Queues one message for the next Flush; false if the connection is gone.</summary>
         internal bool Send(NetMessage message)
         {
             if (m_closed)
                 return false;
-            byte[] data = message.Serialize();
-            try
+            lock (m_writeLock)
+                m_outgoing.Add(message);
+            return true;
+        }
+
+        /// <summary>Queues the message and writes everything queued at once.</summary>
+        internal bool SendNow(NetMessage message)
+        {
+            return Send(message) && Flush();
+        }
+
+        /// <summary>Writes the queued messages as one packet; false if the connection is gone.</summary>
+        internal bool Flush()
+        {
+            lock (m_writeLock)
             {
-                lock (m_writeLock)
+                if (m_outgoing.Count == 0 || m_closed)
                 {
-                    byte[] length = BitConverter.GetBytes(data.Length);
-                    m_stream.Write(length, 0, 4);
-                    m_stream.Write(data, 0, data.Length);
-                    m_stream.Flush();
+                    m_outgoing.Clear();
+                    return !m_closed;
                 }
-                return true;
-            }
-            catch (Exception)
-            {
-                Close();
-                return false;
+                var ms = new MemoryStream();
+                using (var w = new BinaryWriter(ms))
+                {
+                    w.Write(0);     // the packet's length, set below
+                    w.Write(m_outgoing.Count);
+                    foreach (NetMessage m in m_outgoing)
+                    {
+                        byte[] data = m.Serialize();
+                        w.Write(data.Length);
+                        w.Write(data);
+                    }
+                    w.Seek(0, SeekOrigin.Begin);
+                    w.Write((int)ms.Length - 4);
+                }
+                m_outgoing.Clear();
+                try
+                {
+                    byte[] packet = ms.ToArray();
+                    m_stream.Write(packet, 0, packet.Length);
+                    m_stream.Flush();
+                    return true;
+                }
+                catch (Exception)
+                {
+                    Close();
+                    return false;
+                }
             }
         }
 
-        /// <summary>Reads one message, blocking up to the timeout (the handshake); null on failure.</summary>
+        /// <summary>Reads the first message of one packet, blocking up to the timeout (the handshake, which comes
+        /// alone); null on failure.</summary>
         internal NetMessage ReadOne(int timeoutMs)
         {
             try
             {
                 m_stream.ReadTimeout = timeoutMs;
-                NetMessage m = Read();
+                List<NetMessage> packet = Read();
                 m_stream.ReadTimeout = Timeout.Infinite;
-                return m;
+                return packet != null && packet.Count > 0 ? packet[0] : null;
             }
             catch (Exception)
             {
@@ -273,16 +310,26 @@ namespace UnityEngine
             }
         }
 
-        private NetMessage Read()
+        // one packet: its messages in order; null at the end of the stream
+        private List<NetMessage> Read()
         {
             byte[] head = ReadExactly(4);
             if (head == null)
                 return null;
             int length = BitConverter.ToInt32(head, 0);
-            if (length < 0 || length > 64 * 1024 * 1024)
-                throw new InvalidDataException("bad message length " + length);
+            if (length < 4 || length > 64 * 1024 * 1024)
+                throw new InvalidDataException("bad packet length " + length);
             byte[] body = ReadExactly(length);
-            return body == null ? null : NetMessage.Deserialize(body);
+            if (body == null)
+                return null;
+            using (var r = new BinaryReader(new MemoryStream(body)))
+            {
+                int count = r.ReadInt32();
+                var packet = new List<NetMessage>(count);
+                for (int i = 0; i < count; i++)
+                    packet.Add(NetMessage.Deserialize(r.ReadBytes(r.ReadInt32())));
+                return packet;
+            }
         }
 
         private byte[] ReadExactly(int count)
@@ -299,8 +346,8 @@ namespace UnityEngine
             return buffer;
         }
 
-        /// <summary>Starts the reader thread: each message to <paramref name="onMessage"/>, then <paramref name="onClosed"/> once.</summary>
-        internal void StartReading(Action<NetMessage> onMessage, Action onClosed)
+        /// <summary>Starts the reader thread: each packet to <paramref name="onPacket"/>, then <paramref name="onClosed"/> once.</summary>
+        internal void StartReading(Action<List<NetMessage>> onPacket, Action onClosed)
         {
             var thread = new Thread(() =>
             {
@@ -308,10 +355,10 @@ namespace UnityEngine
                 {
                     while (!m_closed)
                     {
-                        NetMessage m = Read();
-                        if (m == null)
+                        List<NetMessage> packet = Read();
+                        if (packet == null)
                             break;
-                        onMessage(m);
+                        onPacket(packet);
                     }
                 }
                 catch (Exception)

@@ -43,6 +43,8 @@ namespace UnityEngine
             set { m_group = value; }
         }
 
+        /// <summary>A Transform here goes from the view's owner to the other peers (position, rotation, scale), unless
+        /// stateSynchronization is Off; none (the default here) sends nothing.</summary>
         public Component observed
         {
             get { return m_observed; }

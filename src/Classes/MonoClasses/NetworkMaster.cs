@@ -271,7 +271,6 @@ public class NetworkMaster : MonoBehaviour {
 	/// </summary>
 	/// <param name="player">Player.</param>
 	void OnPlayerDisconnected(NetworkPlayer player){
-		Network.RemoveRPCs(player);
 		Network.DestroyPlayerObjects(player);
 		
 		RemovePlayer(player);
@@ -669,7 +668,7 @@ public class NetworkMaster : MonoBehaviour {
 	/// räumt die Player List auf, falls man zurück ins Hauptmenü kommt
 	/// </summary>
 	private void ClearPlayerList () {
-		if(Network.isServer && afPlayers != null){
+		if(afPlayers != null){
 			afPlayers.Clear();
 		}
 	}

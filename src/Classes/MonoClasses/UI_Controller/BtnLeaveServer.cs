@@ -35,7 +35,7 @@ public class BtnLeaveServer : MonoBehaviour {
 	void OnClick () {
 		serverLobby.GetComponent<ServerLobby>().OnPlayerLeave();
 		
-		PlayerPrefs.SetString ("actualServer", "none");
+		PlayerPrefs.SetString ("actualServer", "-");
 		PlayerPrefs.Save();
 		
 		serverLobby.SetActive(false);

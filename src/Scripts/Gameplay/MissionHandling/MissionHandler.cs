@@ -53,10 +53,6 @@ public class MissionHandler : MonoBehaviour
     /// <returns></returns>
     public MissionObject InstantiateMissionObject(string prefabName, Vector3 position, string key, string localizedName, float scanRadius, bool shrinkingDomination, int dominationCap, GamePiece.FoWModes fowMode)
     {
-        if (missionObjects.ContainsKey(key))
-        {
-            return null; //dont overwrite existing refs
-        }
         if (missionObjectPrefabs == null)
         {
             return null;

@@ -728,10 +728,6 @@ public class ServerLobby : MonoBehaviour {
 
         string val = UIPopupList.current.value;
         
-        // update color in PlayerPrefs
-        if ( val == PlayerPrefs.GetString("PlayerColor") )
-            return;
-        
         // check if the color is already taken by checking all player rows
         bool colorAvalible = true;
         for (int i = 0; i < playerRows.Length && colorAvalible; i++)
