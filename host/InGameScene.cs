@@ -12,6 +12,10 @@ public static class InGameScene
     public static void Build()
     {
         Prefabs.Build();
+        // the game's Script Execution Order: scripts that pick a target with the mouse (an own unit too) run before
+        // LevelEngine, which they tell to ignore that click (LevelEngine.IgnoreInputs) instead of selecting the unit
+        Engine.ExecutionOrder[typeof(UISelectTarget)] = -10;
+        Engine.ExecutionOrder[typeof(Btn_Tow)] = -10;
 
         // the key bindings first: their Start must run before LevelEngine.Start
         Set(Obj("KeyCombinationsHandler").AddComponent<KeyCombinationsHandler>(), "defaultKeyCombinations", StartMenuScene.DefaultKeys());

@@ -32,6 +32,7 @@ public static class Prefabs
 
         MoveTarget = Prefab("MovementTarget");
         MakeMovementTarget(MoveTarget, MovementTarget.MovementType.single);
+        MoveTarget.layer = 0;   // patrol points made of it are picked by the move and target raycasts (all but layer 10)
         FormationTarget = Prefab("FormationTarget");
         MakeMovementTarget(FormationTarget, MovementTarget.MovementType.formationLocation);
         FormationTarget.tag = "FormationTarget";
@@ -72,15 +73,20 @@ public static class Prefabs
         // the carrier's small ships and the mining and gas stations, which others build
         GameObject interceptor = UnitPrefab("Interceptor_Unit", "Interceptor", Unit.UnitCategorys.CaUnit, 1f, 30f, 40f, 1, new string[0], 1);
         Template("Interceptor", interceptor, Unit.UnitTypes.Fighter, FormationPosition.Roles.mobileOffence, UnitTemplate.PositioningRules.caUnit, new GameObject[0], laser);
+        GameObject defender = UnitPrefab("Defender_Unit", "Defender", Unit.UnitCategorys.CaUnit, 1f, 30f, 40f, 1, new string[0], 1);
+        Set(defender.GetComponent<CaUnit>(), "attackPattern", CaUnit.AttackPattern.Defence);   // guards the hangar's defence target
+        Template("Defender", defender, Unit.UnitTypes.Fighter, FormationPosition.Roles.frontDefence, UnitTemplate.PositioningRules.caUnit, new GameObject[0], laser);
         Template("MiningStation", UnitPrefab("MiningStation_Unit", "MiningStation", Unit.UnitCategorys.Station, 6f, 300f, 0f, 0, new[] { "SizeN", "SizeN" }, 0),
             Unit.UnitTypes.Miner, FormationPosition.Roles.unmoveable, UnitTemplate.PositioningRules.asteroid,
             new[] { ModulePrefab<MMining>("Mining_N", "SizeN", Module.Abilitys.mine, true, ("miningSpeed", 10), ("energyUsagePerSecound", 0.5f)), Cargo("Cargo_N", "SizeN", 4) });
         Template("GasStation", UnitPrefab("GasStation_Unit", "GasStation", Unit.UnitCategorys.Station, 6f, 300f, 0f, 0, new[] { "SizeN", "SizeN" }, 0),
             Unit.UnitTypes.Industry, FormationPosition.Roles.unmoveable, UnitTemplate.PositioningRules.nebula,
-            new[] { ModulePrefab<MGasCollector>("GasCollector_N", "SizeN", Module.Abilitys.collectGas, true, ("speed", 10), ("energyUsagePerSecound", 0.5f)), Cargo("Cargo_N", "SizeN", 4) });
+            new[] { ModulePrefab<MGasCollector>("GasCollector_N", "SizeN", Module.Abilitys.collectGas, true, ("speed", 10), ("energyUsagePerSecound", 0.5f),
+                ("selfUpgradeable", true), ("upgradeToPrefab", ModulePrefab<MGasCollector>("GasCollector_N2", "SizeN", Module.Abilitys.collectGas, true, ("speed", 20), ("energyUsagePerSecound", 0.5f)))),
+                Cargo("Cargo_N", "SizeN", 4) });
         GameObject converter = ModulePrefab<MCargoConverter>("CargoConverter_N", "SizeN", Module.Abilitys.cargoConvert, false,
-            ("resources", new[] { new MCargo.CargoBox(MCargo.CargoType.Mass, -20) }), ("products", new[] { new MCargo.CargoBox(MCargo.CargoType.Alloy, 10) }),
-            ("productionType", MCargoConverter.ProdType.InOut), ("conversionTime", 5f));
+            ("resources", new[] { new MCargo.CargoBox(MCargo.CargoType.Mass, -20) }), ("products", new[] { new MCargo.CargoBox(MCargo.CargoType.Alloy, 10), new MCargo.CargoBox(MCargo.CargoType.Chemical, 5) }),
+            ("productionType", MCargoConverter.ProdType.OptionalProduct), ("conversionTime", 5f));
         Template("Factory", UnitPrefab("Factory_Unit", "Factory", Unit.UnitCategorys.Station, 8f, 400f, 0f, 0, new[] { "SizeN", "SizeN" }, 0),
             Unit.UnitTypes.Industry, FormationPosition.Roles.unmoveable, UnitTemplate.PositioningRules.free, new[] { converter, Cargo("Cargo_N", "SizeN", 4) });
 
@@ -114,11 +120,11 @@ public static class Prefabs
         Template("Gunship", UnitPrefab("Gunship_Unit", "Gunship", Unit.UnitCategorys.Unit, 4f, 200f, 6f, 1, new[] { "SizeN", "SizeN" }, 0),
             Unit.UnitTypes.Destroyer, FormationPosition.Roles.rangedOffence, UnitTemplate.PositioningRules.unit, new[] { cannon, shield });
         GameObject hangar = ModulePrefab<MHangar>("Hangar_L", "SizeL", Module.Abilitys.hangar, false, ("range", 100f),
-            ("buildableTemplates", new[] { Templates["Interceptor"].GetComponent<UnitTemplate>() }));
+            ("buildableTemplates", new[] { Templates["Interceptor"].GetComponent<UnitTemplate>(), Templates["Defender"].GetComponent<UnitTemplate>() }));
         Set(hangar.GetComponent<MHangar>(), "caUnitSlots", System.Array.ConvertAll(Points(hangar, "CaUnitSlot", 2), p => p.transform));
         Set(hangar.GetComponent<MHangar>(), "caUnitArrivePath", System.Array.ConvertAll(Points(hangar, "ArrivePoint", 2), p => p.transform));
-        Template("Carrier", UnitPrefab("Carrier_Unit", "Carrier", Unit.UnitCategorys.Unit, 6f, 300f, 5f, 2, new[] { "SizeL", "SizeN" }, 0),
-            Unit.UnitTypes.Carrier, FormationPosition.Roles.rangedDefence, UnitTemplate.PositioningRules.unit, new[] { hangar, scannerN });
+        Template("Carrier", UnitPrefab("Carrier_Unit", "Carrier", Unit.UnitCategorys.Unit, 6f, 300f, 5f, 2, new[] { "SizeL", "SizeN", "SizeN" }, 0),
+            Unit.UnitTypes.Carrier, FormationPosition.Roles.rangedDefence, UnitTemplate.PositioningRules.unit, new[] { hangar, scannerN, Cargo("Cargo_N", "SizeN", 4) });
 
         // the mothership builds ships, stations and modules
         GameObject shipyard = ModulePrefab<MBuildUnits>("Shipyard_L", "SizeL", Module.Abilitys.buildUnits, false, ("phantomPrefab", Phantom),
@@ -132,7 +138,8 @@ public static class Prefabs
         GameObject constructor = ModulePrefab<MBuildStations>("Constructor_L", "SizeL", Module.Abilitys.buildStations, false,
             ("buildableTemplates", TemplatesOf("MiningStation", "GasStation", "Factory")));
         GameObject moduleBuilder = ModulePrefab<MBuildModules>("ModuleBuilder_N", "SizeN", Module.Abilitys.buildModules, false, ("range", 20f),
-            ("buildableModulePrefabs", new[] { Cargo("Cargo_N", "SizeN", 4), scannerN, shield }));
+            ("buildableModulePrefabs", new[] { Cargo("Cargo_N", "SizeN", 4), Cargo("Cargo_N2", "SizeN", 6), scannerN, shield }));
+        Set(Cargo("Cargo_N", "SizeN", 4).GetComponent<MCargo>(), "upgradeToPrefab", Cargo("Cargo_N2", "SizeN", 6));   // upgraded by a module builder
         Template("Mothership", UnitPrefab("Mothership_Unit", "Mothership", Unit.UnitCategorys.Unit, 10f, 1000f, 3f, 2,
                 new[] { "SizeL", "SizeL", "SizeL", "SizeN", "SizeN", "SizeN" }, 1),
             Unit.UnitTypes.Mothership, FormationPosition.Roles.support, UnitTemplate.PositioningRules.unit,

@@ -29,8 +29,18 @@ public sealed class HostProcess : IDisposable
         process.BeginErrorReadLine();
     }
 
-    // everything the host printed so far (standard output and error)
-    public string Log { get { lock (sync) return string.Join("", log.ToString().Split('\n').Where(l => !l.StartsWith("~~ ")).Select(l => l + "\n")); } }
+    // everything the host printed so far (standard output and error), without the markers
+    public string Log
+    {
+        get
+        {
+            string[] lines;
+            lock (sync)
+                lines = log.ToString().Split('\n');
+            // the log ends with a line break: the last piece is empty
+            return string.Concat(lines.Take(lines.Length - 1).Where(l => !l.StartsWith("~~ ")).Select(l => l + "\n"));
+        }
+    }
 
     void Add(string line)
     {

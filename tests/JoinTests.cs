@@ -15,6 +15,23 @@ public class JoinTests
         frames 3
         """;
 
+    // a mission with an object: the server makes it, each client finds it when it loads the mission
+    const string HoldMission = """
+        <missions start="hold">
+          <objects>
+            <object key="b1" templateName="Beacon" position="10/0/20" scanRadius="50" visibility="visible" dominationCap="100" shrinkingDomination="true">
+              <name><lang key="uk-en">Beacon</lang></name>
+            </object>
+          </objects>
+          <mission id="hold">
+            <name><lang key="uk-en">Hold</lang></name>
+            <desc><lang key="uk-en">Hold the beacon.</lang></desc>
+            <success action="win"><condition type="NoEnemysLeft"/></success>
+            <fail action="lose"><condition type="AllUnitsLost"/></fail>
+          </mission>
+        </missions>
+        """;
+
     const string Joining = """
         type "UI Root/StartMenu/ServerAddr/InputServerAddr" 127.0.0.1
         click "UI Root/StartMenu/BtnJoinServer"
@@ -28,6 +45,8 @@ public class JoinTests
         using var joinRun = new HostRun();
         // Ada has hosted before: her colour is saved, and the one she keeps must reach the joiner too
         File.WriteAllText(hostRun.Env["UNITY_PLAYERPREFS"], "s\tPlayerColor\tRed\n");
+        foreach (HostRun run in new[] { hostRun, joinRun })
+            File.WriteAllText(Path.Combine(run.Dir, "data", "Missions", "Hold.xml"), HoldMission);
         using var ada = Host(hostRun);
         using var bob = new HostProcess(joinRun, "Bob");
         bob.Do("wait 1\ntype \"UI Root/StartMenu/InputPlayerName\" Bob\n" + Joining);
@@ -88,7 +107,7 @@ public class JoinTests
         HostProcess.Await(ada, Lobby + "PRow_3", "LabelPlayerName \"Bob\"", ada, bob);
         bob.Do($"frames 1\ntoggle \"{Lobby}PRow_3/CBPlayerReady\"");
         HostProcess.Await(ada, Lobby + "PRow_3/CBPlayerReady", "[x]", ada, bob);
-        ada.Do($"toggle \"{Lobby}PRow_0/CBPlayerReady\"\nframes 1");
+        ada.Do($"select \"{Lobby}PopupList Mission\" Hold\ntoggle \"{Lobby}PRow_0/CBPlayerReady\"\nframes 1");
         Assert.DoesNotContain("[disabled]", ada.Show(Lobby + "BtnStartGame"));
         ada.Do($"click \"{Lobby}BtnStartGame\"\nframes 3");
         foreach (HostProcess h in new[] { ada, bob })
@@ -97,8 +116,19 @@ public class JoinTests
             Assert.DoesNotContain("ServerLobby", screen);
             Assert.DoesNotContain("StartMenu", screen);
         }
-        // both report ready: the server places the players, each its start units; the joiner sees the host's
-        HostProcess.Await(bob, "", "unit Mothership [Mothership at (-200, 0, 0) of Ada]", ada, bob);
+        // both report ready: the server places the players, each its start units at its spawn point, and each sees
+        // the other's; the mission and its beacon on both
+        foreach (HostProcess h in new[] { ada, bob })
+        {
+            string units = HostProcess.Await(h, "", "unit Mothership [Mothership at (200, 0, 0) of Bob", ada, bob);
+            Assert.Contains("unit Mothership [Mothership at (-200, 0, 0) of Ada", units);
+            Assert.Contains("unit Fighter [Fighter at (200, 0, 45) of Bob", units);
+            Assert.Contains("unit Fighter [Fighter at (-200, 0, -45) of Ada", units);
+            HostProcess.Await(h, "_NetworkMaster", "[player Bob human Blue team 0 spawn 2 playing]", ada, bob);
+            Assert.Contains("[player Ada human Red team 0 spawn 1 playing]", h.Show("_NetworkMaster"));
+            HostProcess.Await(h, "UI Root/Mission", "MissionName \"Hold\"\n  MissionDesc \"Hold the beacon.\"", ada, bob);
+            Assert.Contains("Beacon(Clone) [at (10, 0, 20) of Enviroment]", h.Show("MissionObjects"));
+        }
         Assert.DoesNotContain("rror", ada.Log);
         Assert.DoesNotContain("rror", bob.Log);
     }

@@ -62,6 +62,10 @@ namespace UnityEngine
 
         public static void RegisterScene(string name, Action build) { s_Scenes[name] = build; }
 
+        // The project's Script Execution Order: scripts of a type with a lower number get their per-frame messages
+        // (FixedUpdate, Update, LateUpdate, OnGUI) before the others; the rest keep their creation order (0).
+        public static readonly Dictionary<Type, int> ExecutionOrder = new Dictionary<Type, int>();
+
         // Loads a scene: destroys every root object not marked DontDestroyOnLoad, then runs the scene's builder.
         // Inside a frame it takes effect at the end of the frame; outside a frame at once. While the builder runs,
         // Awake/OnEnable wait, so the builder can set the inspector fields first (as a scene file would have them).
@@ -274,7 +278,11 @@ namespace UnityEngine
 
         private static void RunPhase(Func<MessageTable, MethodInfo> pick)
         {
-            foreach (MonoBehaviour mb in s_Behaviours.ToArray())
+            MonoBehaviour[] behaviours = s_Behaviours.ToArray();
+            if (ExecutionOrder.Count > 0)
+                behaviours = System.Linq.Enumerable.ToArray(System.Linq.Enumerable.OrderBy(behaviours,
+                    mb => ExecutionOrder.TryGetValue(mb.GetType(), out int order) ? order : 0));
+            foreach (MonoBehaviour mb in behaviours)
             {
                 if (mb.destroyed || !mb.started || !mb.enableState)
                     continue;

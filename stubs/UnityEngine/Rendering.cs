@@ -338,7 +338,7 @@ namespace UnityEngine
 
     public class LineRenderer : Renderer
     {
-        private Vector3[] m_Positions = new Vector3[0];
+        private Vector3[] m_Positions = { Vector3.zero, new Vector3(0, 0, 1) };   // Unity's new line: two points
         private bool m_UseWorldSpace = true;
         private float m_StartWidth = 1f;
         private float m_EndWidth = 1f;

@@ -1643,7 +1643,7 @@ public class Unit : GamePiece {
 	public float RotateTowards(Transform from, Transform to, Vector3 forward)
 	{
 		RotateTowards(to.position, forward);
-		return Vector3.Angle(from.forward,to.position-from.position);
+		return Vector3.Angle(from.forward,to.position+movementOffsetRot-from.position);
 	}
 	
 	public float RotateTowards(Transform to, Vector3 forward)
