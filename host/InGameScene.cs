@@ -165,8 +165,11 @@ public static class InGameScene
     {
         GameObject go = Obj("SubMenu", ui, false);
         GUI_SubMenu subMenu = go.AddComponent<GUI_SubMenu>();
-        Set(subMenu, "btnEmpty", EmptyButton(go, "BtnEmpty"));
+        GameObject btn = EmptyButton(go, "BtnEmpty");
+        btn.GetComponent<ToolTip>().parseValues = true;   // the menus' buttons take "KEY|values" tooltips
+        Set(subMenu, "btnEmpty", btn);
         GameObject tex = EmptyButton(go, "BtnEmpty2DTex");
+        tex.GetComponent<ToolTip>().parseValues = true;   // the build buttons' "KEY|cost|time|name" tooltips too
         SpriteWidget(tex, "BG-Color", "btn_Empty");
         Set(subMenu, "btnEmpty2DTex", tex);
         Set(subMenu, "spriteEmpty2DTex", SpriteWidget(go, "SpriteEmpty", string.Empty).gameObject);
@@ -176,7 +179,7 @@ public static class InGameScene
         Set(subMenu, "popupEmpty", popup);
         GameObject check = Toggle(go, "CheckBoxEmpty", null, null).gameObject;
         Prefabs.Tip(check);
-        Label(check, "Lable", string.Empty);
+        Label(check, "Lable", string.Empty).gameObject.AddComponent<UILocalize>();   // the text set is the key
         Set(subMenu, "btnCheckBoxEmpty", check);
         GameObject cargo = Obj("CargoIndicatorEmpty", go);
         Prefabs.Tip(cargo);

@@ -68,10 +68,12 @@ public static class Prefabs
     // the unit templates (the localization key of a unit's name is its template key)
     static void BuildTemplates()
     {
-        GameObject laser = WeaponPrefab("Laser", ProjectilePrefab("LaserBolt", 60f, 8f, true), true);
+        GameObject laserBolt = ProjectilePrefab("LaserBolt", 60f, 8f, true);
+        Set(laserBolt.GetComponent<Projectile>(), "shieldPenetration", 5);   // wears a shield down
+        GameObject laser = WeaponPrefab("Laser", laserBolt, true);
 
         // the carrier's small ships and the mining and gas stations, which others build
-        GameObject interceptor = UnitPrefab("Interceptor_Unit", "Interceptor", Unit.UnitCategorys.CaUnit, 1f, 30f, 40f, 1, new string[0], 1);
+        GameObject interceptor = UnitPrefab("Interceptor_Unit", "Interceptor", Unit.UnitCategorys.CaUnit, 1f, 100f, 40f, 1, new string[0], 1);
         Template("Interceptor", interceptor, Unit.UnitTypes.Fighter, FormationPosition.Roles.mobileOffence, UnitTemplate.PositioningRules.caUnit, new GameObject[0], laser);
         GameObject defender = UnitPrefab("Defender_Unit", "Defender", Unit.UnitCategorys.CaUnit, 1f, 30f, 40f, 1, new string[0], 1);
         Set(defender.GetComponent<CaUnit>(), "attackPattern", CaUnit.AttackPattern.Defence);   // guards the hangar's defence target
@@ -96,14 +98,18 @@ public static class Prefabs
         shield.AddComponent<NetworkView>();
         GameObject shieldPart = Obj("ShieldPart", shield);
         shieldPart.tag = "Shield";
-        Body(shieldPart, 8f, 1).enabled = false;
+        shieldPart.layer = 10;   // projectiles meet it, clicks go through to the unit
+        Body(shieldPart, 8f, 1);
         Set(shield.GetComponent<MShield>(), "shield", shieldPart.AddComponent<MPartShield>());
         GameObject refuel = DroneModulePrefab<MRefuel>("Refuel_N", Module.Abilitys.refuel, MCargo.CargoType.Mass);
 
         Template("Fighter", UnitPrefab("Fighter_Unit", "Fighter", Unit.UnitCategorys.Unit, 2f, 60f, 12f, 1, new[] { "SizeS" }, 1),
             Unit.UnitTypes.Battleunit, FormationPosition.Roles.mobileOffence, UnitTemplate.PositioningRules.unit, new[] { scannerS }, laser);
-        GameObject tow = ModulePrefab<MTow>("Tow_S", "SizeS", Module.Abilitys.tow, true);
-        Set(tow.GetComponent<MTow>(), "connectPoint", tow.transform);
+        GameObject tow = ModulePrefab<MTow>("Tow_S", "SizeS", Module.Abilitys.tow, true, ("canTowAsteroids", true));
+        // the tow arm faces backwards: the towed piece hangs behind the ship, out of its way
+        GameObject towArm = Obj("TowArm", tow);
+        towArm.transform.localRotation = Quaternion.Euler(0, 180, 0);
+        Set(tow.GetComponent<MTow>(), "connectPoint", Obj("ConnectPoint", towArm).transform);
         Template("Freighter", UnitPrefab("Freighter_Unit", "Freighter", Unit.UnitCategorys.Unit, 3f, 120f, 8f, 1, new[] { "SizeN", "SizeN", "SizeS" }, 0),
             Unit.UnitTypes.Freighter, FormationPosition.Roles.zivil, UnitTemplate.PositioningRules.unit,
             new[] { Cargo("Cargo_N", "SizeN", 4), Cargo("Cargo_N", "SizeN", 4), tow });
@@ -116,7 +122,7 @@ public static class Prefabs
                 DroneModulePrefab<MRepair>("Repair_N", Module.Abilitys.repair, MCargo.CargoType.Mass), DroneModulePrefab<MEnergy>("Energy_N", Module.Abilitys.energy, MCargo.CargoType.Mass),
                 Cargo("Cargo_N", "SizeN", 4) });
         GameObject cannon = ModulePrefab<MWeapon>("Cannon_N", "SizeN", Module.Abilitys.weapon, false);
-        AddWeapon(cannon, ProjectilePrefab("CannonShell", 80f, 20f, false), false);
+        AddWeapon(cannon, ProjectilePrefab("CannonShell", 80f, 20f, true), false);
         Template("Gunship", UnitPrefab("Gunship_Unit", "Gunship", Unit.UnitCategorys.Unit, 4f, 200f, 6f, 1, new[] { "SizeN", "SizeN" }, 0),
             Unit.UnitTypes.Destroyer, FormationPosition.Roles.rangedOffence, UnitTemplate.PositioningRules.unit, new[] { cannon, shield });
         GameObject hangar = ModulePrefab<MHangar>("Hangar_L", "SizeL", Module.Abilitys.hangar, false, ("range", 100f),
@@ -144,6 +150,9 @@ public static class Prefabs
                 new[] { "SizeL", "SizeL", "SizeL", "SizeN", "SizeN", "SizeN" }, 1),
             Unit.UnitTypes.Mothership, FormationPosition.Roles.support, UnitTemplate.PositioningRules.unit,
             new[] { Cargo("Cargo_L", "SizeL", 20), shipyard, constructor, moduleBuilder, refuel, scannerN }, laser);
+        // the mothership can turn its broadside (right, left) to a target instead of its bow
+        Set(Engine.PrefabRoot.transform.Find("Mothership_Unit").GetComponent<Unit>(), "mainFireDirection",
+            new[] { Vector3.forward, Vector3.right, Vector3.left });
     }
 
     // a system message of GUI_SysMessageHandler: its tooltip holds the text ("KEY|values")
@@ -221,6 +230,7 @@ public static class Prefabs
         NetView(go);
         Body(go, 16f, 1).GetComponent<Renderer>().sharedMaterial = Rock;
         Set(Piece<Asteroid>(go, 10f, GamePiece.FoWModes.visible), "stationSlots", Points(go, "StationSlot", 3));
+        Set(go.GetComponent<Asteroid>(), "isTowable", true);
         return go;
     }
 
@@ -258,6 +268,7 @@ public static class Prefabs
         NetView(go);
         Body(go, radius * 1.5f, 1);
         Unit u = caUnit ? Piece<CaUnit>(go, radius, GamePiece.FoWModes.fow) : Piece<Unit>(go, radius, GamePiece.FoWModes.fow);
+        Set(go.transform.Find("ScannerTarget").GetComponent<FogOfWarSubject>(), "shadowPrefab", UnitShadow());
         Set(u, "unitClass", unitClass);
         Set(u, "unitCategory", category);
         Set(u, "buildCost", Cost((int)health));
@@ -277,6 +288,18 @@ public static class Prefabs
         u.moduleSlots = Slots(go, moduleSlots);
         Set(u, "droneSlot", go.transform);
         Set(u, "droneArrivePoint", go.transform);
+        return go;
+    }
+
+    // what a unit leaves where it vanished into the fog of war; a scanner that sees the place again removes it
+    static GameObject UnitShadow()
+    {
+        foreach (Transform t in Engine.PrefabRoot.transform)
+            if (t.name == "UnitShadow") return t.gameObject;
+        GameObject go = Prefab("UnitShadow");
+        go.tag = "UnitShadow";
+        go.layer = 10;
+        Body(go, 1f, 1).isTrigger = true;
         return go;
     }
 

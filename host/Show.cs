@@ -64,6 +64,13 @@ public static class Show
         if (piece != null)
             sb.Append(" [").Append(piece is Unit ? ((Unit)piece).unitName + " " : "").Append("at ").Append(go.transform.position.ToString("F0"))
               .Append(piece.Owner != null ? " of " + piece.Owner.PlayerName : "").Append(Cargo(piece as Unit)).Append(']');
+        // the fog of war: a piece that no scanner of the player sees is not drawn
+        GamePiece subject = go.GetComponent<FogOfWarSubject>() != null ? go.transform.parent.GetComponent<GamePiece>() : null;
+        if (subject != null && subject.FoWMode != GamePiece.FoWModes.visible && !subject.renderer.enabled)
+            sb.Append(" [in the fog]");
+        if (go.tag == "UnitShadow") sb.Append(" [at ").Append(go.transform.position.ToString("F0")).Append(']');
+        MPartShield shield = go.GetComponent<MPartShield>();
+        if (shield != null) sb.Append(" [shield ").Append(shield.ShieldAlpha.ToString("0.00", CultureInfo.InvariantCulture)).Append(']');
         CamMovement cam = go.GetComponent<CamMovement>();
         if (cam != null)
             sb.Append(" [centre ").Append(go.transform.position.ToString("F0")).Append(" turn ").Append(go.transform.eulerAngles.ToString("F0"))

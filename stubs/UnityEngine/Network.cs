@@ -600,8 +600,10 @@ namespace UnityEngine
             {
                 if (!id.isAssigned)
                 {
-                    Debug.LogError("RPC '" + name + "' cannot be sent: the network view of '" + view.gameObject.name
-                        + "' has no view ID");
+                    // a view without an ID (a module's, made by Instantiate) fails only when there is a peer to send to
+                    if (connections.Length > 0)
+                        Debug.LogError("RPC '" + name + "' cannot be sent: the network view of '" + view.gameObject.name
+                            + "' has no view ID");
                 }
                 else if (!Array.TrueForAll(args, NetMessage.CanSend))
                 {

@@ -87,7 +87,7 @@ public class MGasCollector : Module
 				}
 
 				//mine
-				int mined = Mathf.Min(speed, ParentUnit.GetMaxCapacityOf(MCargo.CargoType.Gas));
+				int mined = Mathf.Min(speed, ParentUnit.GetCargoCapacityLeft(MCargo.CargoType.Gas));
 				if(mined> 0)
 				{
 					//minus the amount in the gas cloud and for the next run..

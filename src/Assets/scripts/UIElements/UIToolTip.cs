@@ -21,7 +21,7 @@ public class ToolTip : MonoBehaviour
     private string key;
 
     // Optional parameters for the parsed text
-    private string[] values;
+    private string[] values = new string[0];
 
     // Store language in order to avoid unnecessary updates
     private string mLanguage;

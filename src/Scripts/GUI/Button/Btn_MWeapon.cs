@@ -37,17 +37,17 @@ public class Btn_MWeapon : MonoBehaviour {
 		if (cooldownUIL == null || cooldownUIL == null) {  return;  }
 		
 		if (activeModule.ModulWeapon.CoolDownFactor != 0) {
-			if (cooldownUIL.gameObject.activeSelf) {
-				cooldownUIL.gameObject.SetActive(false);
-				selectTarget.Active = false;
-			}
-		}
-		else {
 			if ( ! cooldownUIL.gameObject.activeSelf) {
 				cooldownUIL.gameObject.SetActive(true);
-				selectTarget.Active = true;
+				selectTarget.Active = false;
 			}
 			cooldownUIL.text = Mathf.CeilToInt(activeModule.ModulWeapon.CoolDownTime).ToString();
+		}
+		else {
+			if (cooldownUIL.gameObject.activeSelf) {
+				cooldownUIL.gameObject.SetActive(false);
+				selectTarget.Active = true;
+			}
 		}
 	}
 	

@@ -1167,7 +1167,7 @@ public class Unit : GamePiece {
 	private bool SetTarget(Transform t)
 	{
 		bool weaponsSetTarget = false;
-		for(uint i = 0;i < weapons.Length; i++)
+		for(uint i = 0;weapons != null && i < weapons.Length; i++)
 		{
 			if(weapons[i] != null)
 			{

@@ -38,7 +38,7 @@ public class AIBehaviour : MonoBehaviour
 	{
 		subjectUnit = transform.GetComponent<Unit>();
 
-		if (subjectUnit == null)
+		if (subjectUnit == null || subjectUnit.IsPhantom())
 		{
 			UnityEngine.Object.Destroy(this);
 			return;
