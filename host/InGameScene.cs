@@ -86,6 +86,8 @@ public static class InGameScene
         Set(missionHandler, "missionObjectRoot", Obj("MissionObjects").transform);
         Set(missionHandler, "missionObjectPrefabs", new[] { Prefabs.Beacon.GetComponent<MissionObject>() });
         Set(missionHandler, "PlayerPrefsVarKey", "PlayerMission");
+        GameObject tooltip = Obj("Tooltip", ui);   // the text a piece under the mouse shows (UITooltip.ShowText)
+        Set(tooltip.AddComponent<UITooltip>(), "text", Label(tooltip, "Label", string.Empty));
 
         GUI_SubMenu subMenu = BuildSubMenu(ui, templates);
         UnitGUI unitGUI = BuildUnitGUI(ui, camera, subMenu);

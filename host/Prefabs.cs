@@ -61,6 +61,7 @@ public static class Prefabs
         NetView(Beacon);
         Body(Beacon, 3f, 1);
         Piece<MissionObject>(Beacon, 3f, GamePiece.FoWModes.visible);
+        Set(Beacon.GetComponent<MissionObject>(), "snapGroup", 1);   // beacons near each other snap together
 
         BuildTemplates();
     }

@@ -301,8 +301,7 @@ public class MissionHandler : MonoBehaviour
                     }
                 }
             }
-
-            if (actualMission.CheckFail(allPlayers[i]))
+            else if (actualMission.CheckFail(allPlayers[i]))
             {
                 if (actualMission.FailAction == "lose") //default action
                 {

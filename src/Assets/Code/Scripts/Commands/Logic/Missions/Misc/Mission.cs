@@ -433,7 +433,7 @@ public class Mission
             result += "\n" + ToolTip.Parse(succsess[i].StatusString(player), Localization.instance);
 		}
 
-		return result.Substring(1); // Without the first '\n'
+		return result != string.Empty ? result.Substring(1) : string.Empty; // Without the first '\n'
 	}
 
 	public string MissionStatusStringFail(AFPlayer player)
@@ -446,7 +446,7 @@ public class Mission
             result += "\n" + ToolTip.Parse(fail[i].StatusString(player), Localization.instance);
 		}
 
-		return result.Substring(1); // Without the first '\n'
+		return result != string.Empty ? result.Substring(1) : string.Empty; // Without the first '\n'
 	}
 
 
