@@ -7,21 +7,7 @@ public class CombatTests
 {
     // Ada hosts a game on the map Tiny against an Easy computer; her units stand around (-200, 0, 0), the computer's
     // around (200, 0, 0); the mouse rests on empty space
-    const string Hosted = """
-        mouse 512 384
-        wait 3
-        type "UI Root/StartMenu/InputPlayerName" Ada
-        click "UI Root/StartMenu/BtnStartServer"
-        frames 3
-        click "UI Root/ServerLobby/PlayerSlots/PlayerSlot2Type"
-        click "UI Root/ServerLobby/PlayerSlots/PlayerSlot2Type"
-        select "UI Root/ServerLobby/CRow_2/PopupList Difficulty" Easy
-        click "UI Root/ServerLobby/PRow_0/CBPlayerReady"
-        click "UI Root/ServerLobby/BtnStartGame"
-        frames 2
-        mouse 512 700
-
-        """;
+    static readonly string Hosted = HostRun.Hosted() + "mouse 512 700\n";
 
     // Ada's fighters get names of their own, so that "unit Fighter" is the computer's first fighter
     const string Named = """

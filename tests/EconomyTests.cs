@@ -6,21 +6,7 @@ public class EconomyTests
 {
     // Ada hosts a game on the map Tiny against an Easy computer and selects her mothership; the mouse then rests on
     // empty space, where clicks on the panels do not reach a unit
-    const string Hosted = """
-        mouse 512 384
-        wait 3
-        type "UI Root/StartMenu/InputPlayerName" Ada
-        click "UI Root/StartMenu/BtnStartServer"
-        frames 3
-        click "UI Root/ServerLobby/PlayerSlots/PlayerSlot2Type"
-        click "UI Root/ServerLobby/PlayerSlots/PlayerSlot2Type"
-        select "UI Root/ServerLobby/CRow_2/PopupList Difficulty" Easy
-        click "UI Root/ServerLobby/PRow_0/CBPlayerReady"
-        click "UI Root/ServerLobby/BtnStartGame"
-        frames 2
-        wait 1
-
-        """;
+    static readonly string Hosted = HostRun.Hosted() + "wait 1\n";
 
     // selects that unit with a click on it
     static string Select(string unit) => $"aim \"{unit}\"\nkey Mouse0\nmouse 512 700\n";

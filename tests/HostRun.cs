@@ -17,6 +17,24 @@ public sealed class HostRun : IDisposable
         Env["AF_VERSION_SERVER"] = "http://127.0.0.1:9/";   // nothing listens there
     }
 
+    // the commands with which Ada hosts a game on the map Tiny against an Easy computer (slot 2), with the given extra
+    // lobby commands; the mouse rests in the middle of the screen, where the camera looks at her mothership
+    public static string Hosted(string lobby = "") => $"""
+        mouse 512 384
+        wait 3
+        type "UI Root/StartMenu/InputPlayerName" Ada
+        click "UI Root/StartMenu/BtnStartServer"
+        frames 3
+        click "UI Root/ServerLobby/PlayerSlots/PlayerSlot2Type"
+        click "UI Root/ServerLobby/PlayerSlots/PlayerSlot2Type"
+        select "UI Root/ServerLobby/CRow_2/PopupList Difficulty" Easy
+        {lobby}
+        click "UI Root/ServerLobby/PRow_0/CBPlayerReady"
+        click "UI Root/ServerLobby/BtnStartGame"
+        frames 2
+
+        """;
+
     // the saved PlayerPrefs, one "type<TAB>key<TAB>value" line each
     public string Prefs => File.ReadAllText(Env["UNITY_PLAYERPREFS"]);
 

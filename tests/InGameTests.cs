@@ -3,24 +3,6 @@ using System.Text.RegularExpressions;
 
 public class InGameTests
 {
-    // Ada hosts a game on the map Tiny against an Easy computer (and the given extra lobby commands); the mouse rests
-    // in the middle of the screen, where the camera looks at her mothership
-    static string Hosted(string lobby = "") => $"""
-        mouse 512 384
-        wait 3
-        type "UI Root/StartMenu/InputPlayerName" Ada
-        click "UI Root/StartMenu/BtnStartServer"
-        frames 3
-        click "UI Root/ServerLobby/PlayerSlots/PlayerSlot2Type"
-        click "UI Root/ServerLobby/PlayerSlots/PlayerSlot2Type"
-        select "UI Root/ServerLobby/CRow_2/PopupList Difficulty" Easy
-        {lobby}
-        click "UI Root/ServerLobby/PRow_0/CBPlayerReady"
-        click "UI Root/ServerLobby/BtnStartGame"
-        frames 2
-
-        """;
-
     static string Run(string commands)
     {
         using var host = new HostRun();
@@ -35,7 +17,7 @@ public class InGameTests
     [Fact]
     public void G1_TheMapLoadsAndEveryPlayersStartUnitsSpawnAtItsSpawnPoint()
     {
-        string output = Run(Hosted("""
+        string output = Run(HostRun.Hosted("""
             click "UI Root/ServerLobby/PlayerSlots/PlayerSlot3Type"
             click "UI Root/ServerLobby/PlayerSlots/PlayerSlot3Type"
             """) + "show\nwait 1\nshow \"UI Root/Mission\"\n");
@@ -59,7 +41,7 @@ public class InGameTests
     [Fact]
     public void G2_KeysAndMouseTurnMoveAndZoomTheCameraThatCentresOnAndFollowsUnits()
     {
-        string output = Run(Hosted() + """
+        string output = Run(HostRun.Hosted() + """
             hold E
             frames 25
             release E
@@ -111,7 +93,7 @@ public class InGameTests
     [Fact]
     public void G3_ClickingAnOwnUnitShowsItsPanelWhereItIsRenamed()
     {
-        string output = Run(Hosted() + """
+        string output = Run(HostRun.Hosted() + """
             aim "unit Freighter"
             key Mouse0
             mouse 512 700
@@ -135,7 +117,7 @@ public class InGameTests
     [Fact]
     public void G4_BoxAndClassSelectionMakeGroupsThatNumberKeysStoreAddToAndSelect()
     {
-        string output = Run(Hosted() + """
+        string output = Run(HostRun.Hosted() + """
             hold LeftControl
             frames 1
             mouse 20 20
@@ -183,7 +165,7 @@ public class InGameTests
     [Fact]
     public void G5_TheInGameMenuPausesGoesBackToTheGameOrToTheStartMenuOrEnds()
     {
-        string output = Run(Hosted() + """
+        string output = Run(HostRun.Hosted() + """
             key Escape
             show "UI Root/MainMenu"
             key F3
@@ -211,13 +193,13 @@ public class InGameTests
         Assert.DoesNotContain("[player", menu);
 
         // Exit ends the program: the show after it never runs
-        Assert.DoesNotContain("UI Root", Run(Hosted() + "key F10\nclick \"UI Root/MainMenu/BtnExit\"\nshow\n"));
+        Assert.DoesNotContain("UI Root", Run(HostRun.Hosted() + "key F10\nclick \"UI Root/MainMenu/BtnExit\"\nshow\n"));
     }
 
     [Fact]
     public void G6_TheDebugScreenShowsFpsTimeAndObjectCounts()
     {
-        string output = Run(Hosted() + "key F3\nshow \"UI Root/DebugLiveMsg\"\n");
+        string output = Run(HostRun.Hosted() + "key F3\nshow \"UI Root/DebugLiveMsg\"\n");
         Assert.Contains("DebugLiveMsg \"\nFPS:50\nTime:", output);
         Assert.Contains("GUI: Unit: 8\n", output);
         Assert.Contains("GUI: UnityEngine.GameObject: ", output);
@@ -227,7 +209,7 @@ public class InGameTests
     public void G7_SystemMessagesTellOfAttackedDestroyedAndPowerlessUnitsAndClickingOneSelectsTheUnit()
     {
         // a fighter put among the computer's units is shot at and destroyed; the other one runs out of energy
-        string output = Run(Hosted() + """
+        string output = Run(HostRun.Hosted() + """
             set "unit Fighter" Transform position 170,0,20
             wait 3
             mouse 512 700
@@ -254,7 +236,7 @@ public class InGameTests
     [Fact]
     public void G8_IdleUnitsAreFoundByTypeAndSizeAndSelected()
     {
-        string output = Run(Hosted() + """
+        string output = Run(HostRun.Hosted() + """
             mouse 512 700
             wait 10
             click "UI Root/FindUnits/btn_FU_Cargo"

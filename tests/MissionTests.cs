@@ -6,22 +6,7 @@ using System.Text.RegularExpressions;
 public class MissionTests
 {
     // Ada hosts a game on the map Tiny against an Easy computer (slot 2), with the given extra lobby commands
-    static string Hosted(string lobby = "") => $"""
-        mouse 512 384
-        wait 3
-        type "UI Root/StartMenu/InputPlayerName" Ada
-        click "UI Root/StartMenu/BtnStartServer"
-        frames 3
-        click "UI Root/ServerLobby/PlayerSlots/PlayerSlot2Type"
-        click "UI Root/ServerLobby/PlayerSlots/PlayerSlot2Type"
-        select "UI Root/ServerLobby/CRow_2/PopupList Difficulty" Easy
-        {lobby}
-        click "UI Root/ServerLobby/PRow_0/CBPlayerReady"
-        click "UI Root/ServerLobby/BtnStartGame"
-        frames 2
-        mouse 512 700
-
-        """;
+    static string Hosted(string lobby = "") => HostRun.Hosted(lobby) + "mouse 512 700\n";
 
     // a pirate in that slot (a computer slot is a pirate until another difficulty is chosen)
     static string Pirate(int slot) => $"""
