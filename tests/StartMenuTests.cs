@@ -71,6 +71,30 @@ public class StartMenuTests
         Assert.Contains("ID=\"AppendOrderMod\" ModCtrl=\"false\" ModShift=\"false\" ModAlt=\"false\" Key=\"Z\"",
             File.ReadAllText(Path.Combine(host.Env["UNITY_DATAPATH"], "KeyCombinations.xml")));
 
+        // the new key works in the game: with Z held, a fighter's second group move is appended to its route
+        output = host.Run(HostRun.Hosted() + """
+            mouse 512 700
+            hold LeftControl
+            aim "unit Fighter"
+            key Mouse0
+            release LeftControl
+            mouse 512 700
+            click "UI Root/GroupGUI/BtnGrpMove"
+            aim "Map/Asteroids/Asteroid_01_3"
+            key Mouse0
+            mouse 512 700
+            click "UI Root/GroupGUI/BtnGrpMove"
+            hold Z
+            aim "Map/Asteroids/Asteroid_01_1"
+            key Mouse0
+            release Z
+            mouse 512 700
+            aim "unit Fighter"
+            key Mouse0
+            show "UI Root/UnitGUI/BtnRoute/Lable_RouteCount"
+            """);
+        Assert.Contains("Lable_RouteCount \"2\"", output);
+
         output = host.Run("wait 1\nshow " + row + "\nclick \"" + Menu + "KeyBindings/BtnReset\"\nshow " + row + "\n");
         int reset = output.IndexOf("LabCombo \"Shift\"");
         Assert.True(output.IndexOf("LabCombo \"Z\"") is >= 0 and var read && reset > read, output);
