@@ -276,7 +276,6 @@ public static class Prefabs
         Set(u, "buildTime", health / 20f);
         Set(u, "buildCondition", new BuildCondition());
         Set(u, "maxHealth", health);
-        Set(u, "maxEnergy", health * 2);
         Set(u, "maxSpeed", speed);
         Set(u, "acceleration", speed / 4);
         Set(u, "maxRange", speed > 0 ? 2000f : 0f);

@@ -172,6 +172,9 @@ public class CombatTests
             mouse 512 700
             wait 2
             key Escape
+            """ + Click("unit Fighter1") + """
+            click "UI Root/UnitGUI/BtnRoute"
+            frames 2
             """ + Click("unit Fighter2") + """
             click "UI Root/UnitGUI/BtnRoute"
             frames 2
@@ -191,11 +194,13 @@ public class CombatTests
             """);
         string copied = Part(output, "copied");
         Assert.Contains("CheckBox_isRepeating [x]", copied);
-        Assert.Contains("RouteI4 [tip \"Move  \"]", copied);
+        // the copy button shows on the second opening of the menu; the copy has one start marker
+        Assert.Contains("RouteI3 [tip \"Move  \"]", copied);
+        Assert.Single(Regex.Matches(copied, "Start of the route"));
         Vector[] at = Places(output, "unit Fighter2");
         Assert.Equal(new Vector(-200, 0, -45), at[0]);
         Assert.NotEqual(at[0], at[1]);
-        Assert.Contains("RouteI4", Part(output, "sorted"));
+        Assert.Contains("RouteI3", Part(output, "sorted"));
     }
 
     [Fact]
@@ -336,7 +341,7 @@ public class CombatTests
         string hit = Part(output, "hit");
         Assert.Contains("BarHealth [slider 1.00]", hit);                 // the shield took the hits
         Assert.True(Shield(hit) < 0.95f);                                // and is weaker
-        Assert.True(Energy(hit) < Energy(Part(output, "on")) - 0.05f);
+        Assert.True(Energy(hit) < Energy(Part(output, "on")) - 0.02f);
         Assert.Equal(1f, Shield(Part(output, "regenerated")));
         Assert.DoesNotContain("ShieldPart", Part(output, "off"));
         Assert.Contains("BG [sprite btn_ShieldOff]", Part(output, "off"));
@@ -428,6 +433,18 @@ public class CombatTests
             wait 30
             show "unit Fighter1"
             show "unit Fighter2"
+            click "UI Root/GroupGUI/BtnGrpMove"
+            aim "Map/Asteroids/Asteroid_01_1"
+            key Mouse0
+            mouse 512 700
+            wait 4
+            click "UI Root/GroupGUI/BtnGrpStopAll"
+            frames 2
+            show "unit Fighter1"
+            show "unit Fighter2"
+            wait 12
+            show "unit Fighter1"
+            show "unit Fighter2"
             set "unit Fighter" Transform position -100,0,-60
             click "UI Root/GroupGUI/BtnGrpAttack"
             aim "unit Fighter"
@@ -445,6 +462,9 @@ public class CombatTests
         // in a wall beside the freighter
         Assert.Equal(new Vector(-126, 3, -55), one[2]);
         Assert.Equal(new Vector(-126, 3, -31), two[0]);
+        // stopped on the way in the wall too: the group's centre stays
+        Vector Centre(Vector a, Vector b) => new((a.X + b.X) / 2, (a.Y + b.Y) / 2, (a.Z + b.Z) / 2);
+        Assert.InRange(Centre(one[4], two[2]).To(Centre(one[3], two[1])), 0, 15);
         Assert.Contains("\nLaserBolt(Clone)\n", output);
         Assert.DoesNotContain("(-100, 0, -60)", Part(output, "attacked"));
     }

@@ -79,6 +79,17 @@ public class EconomyTests
             show "unit MiningStation"
             show "UI Root/SubMenu"
             click "UI Root/UnitGUI/btnCargo"
+            click "UI Root/SubMenu/btn_TrCargoFrom"
+            aim "Map/Asteroids/Asteroid_01_1"
+            key Mouse0
+            mouse 512 700
+            wait 1
+            click "UI Root/SubMenu/btn_TrCargoFrom"
+            aim "Map/Asteroids/Asteroid_01_1"
+            key Mouse0
+            mouse 512 700
+            wait 1
+            show "unit MiningStation"
             click "UI Root/SubMenu/btn_TrCargoMode"
             show "UI Root/SubMenu/btn_TrCargoMode"
             click "UI Root/SubMenu/btn_TrCargoTo"
@@ -96,10 +107,12 @@ public class EconomyTests
         Assert.Matches(@"Asteroid_01_1 \[at \(-100, 0, 100\) of Enviroment\]\n(  .*\n)*  unit MiningStation \[Mining station at [^\]]* of Ada\]", output);
         // 10 Mass a tick, then the last 5; the asteroid is empty
         Assert.EndsWith("cargo Mass 25]", Unit(output, "MiningStation"));
+        // E1: loading from the asteroid moves the miners' Mass (here the station's own, twice): it is not copied
+        Assert.EndsWith("cargo Mass 25]", Unit(output, "MiningStation", 2));
         Assert.Contains("lab_MassInfo \"Mines 10 Mass every 10 s. Mass left:\"\n  lab_MassLeft \"0\"", output);
         // E1: the station unloads its box to the mothership (mode "amount on top": she holds more than a box already)
         Assert.Contains("btn_TrCargoMode [tip \"Transfer mode: up to the amount or the amount on top\"]\n  BG [sprite btn_CargoTrMA]", output);
-        Assert.EndsWith(" of Ada]", Unit(output, "MiningStation", 2));
+        Assert.EndsWith(" of Ada]", Unit(output, "MiningStation", 3));
         Assert.EndsWith("cargo Mass 1615]", Unit(output, "Mothership", 2));
     }
 
@@ -259,11 +272,15 @@ public class EconomyTests
             key Mouse0
             mouse 512 700
             click "UI Root/UnitGUI/btnBuildM"
+            select "UI Root/SubMenu/PopupL_validUnits" Fighter
+            click "UI Root/SubMenu/btn_buildMShield_N"
             select "UI Root/SubMenu/PopupL_validUnits" Freighter
             select "UI Root/SubMenu/PopupL_Moduleslots" 2 Normal Cargo hold
+            hold LeftShift
             click "UI Root/SubMenu/btn_buildMScanner_N"
+            release LeftShift
             show "UI Root/SubMenu"
-            wait 7
+            wait 14
             show "unit Freighter"
             select "UI Root/SubMenu/PopupL_Moduleslots" 1 Normal Cargo hold
             click "UI Root/SubMenu/btn_upgradeAUSM"
@@ -275,6 +292,7 @@ public class EconomyTests
         Assert.Contains("PopupL_Moduleslots [popup \"2 Normal Cargo hold\" of 1 Normal Cargo hold|2 Normal Cargo hold|3 Small Tow beam]", output);
         Assert.Contains("btn_upgradeAUSM [tip \"Upgrade to Large cargo hold Cost:        50 Mass Build time: 5 s\"]", output);
         string[] freighter = Regex.Matches(output, @"^unit Freighter \[.*\]\n((  .*\n)*)", RegexOptions.Multiline).Select(m => m.Value).ToArray();
+        // a normal shield does not fit the fighter's small slot: the order is dropped and the next one is built
         Assert.Matches(@"\n  Cargo_N\(Clone\)\n(  .*\n)*  Scanner_N\(Clone\)", freighter[0]);
         Assert.DoesNotContain("Cargo_N(Clone)", freighter[1]);
         Assert.Contains("  Cargo_N2(Clone)", freighter[1]);
@@ -315,6 +333,13 @@ public class EconomyTests
         string output = Run(ShipAndFactory("Carrier") + Select("unit Carrier") + """
             click "UI Root/UnitGUI/btnHangar"
             click "UI Root/SubMenu/btn_buildCaUInterceptor"
+            click "UI Root/SubMenu/btn_buildCaUInterceptor"
+            hold Delete
+            frames 1
+            click "UI Root/SubMenu/btn_buildCaUInterceptor"
+            release Delete
+            frames 1
+            show "UI Root/SubMenu/btn_buildCaUInterceptor"
             wait 8
             show "UI Root/SysMessages"
 
@@ -329,6 +354,7 @@ public class EconomyTests
             key Mouse0
             mouse 512 700
             hold Tab
+            frames 1
             aim "unit Carrier"
             click "UI Root/SubMenu/btn_DefTarget" 1
             mouse 512 700
@@ -337,6 +363,13 @@ public class EconomyTests
             click "UI Root/SubMenu/btn_DeployAll"
             wait 20
             show "unit Defender"
+            hold Delete
+            frames 1
+            click "UI Root/SubMenu/btn_CaUSlotunit Defender"
+            release Delete
+            wait 15
+            echo --recalled
+            show "unit Carrier"
             set "unit Carrier" Transform position 90,0,0
             click "UI Root/UnitGUI/BtnAttack"
             set CamRig Transform position 200,0,0
@@ -345,29 +378,42 @@ public class EconomyTests
             mouse 512 700
             click "UI Root/UnitGUI/btnHangar"
             click "UI Root/SubMenu/btn_DeployAll"
-            wait 48
+            set "unit Carrier/unit Interceptor/Laser(Clone)" Weapon ammunition 9
+            wait 30
             show "UI Root/SysMessages"
             show "unit Carrier"
             """);
         // queued without material, the interceptor waits for it
         Assert.Contains("[tip \"Carrier lacks material to build:     120 Mass\"]", output);
         Assert.Contains("lab_QueuedCaU1 \"1\"", output);
+        // Delete held, a click takes the second interceptor out of the queue again
+        Assert.Contains("lab_QueuedCaU0 \"1\"", output);
         // both built and paid from the carrier's 250 Mass, docked in its slots
         Assert.Matches(@"unit Carrier \[Carrier at .* of Ada, cargo Mass 80\]\n(  .*\n)*  unit Interceptor \[.*\]\n(  .*\n)*  unit Defender \[", output);
         Assert.Contains("btn_CaUSlotunit Interceptor [tip \"Interceptor: click to deploy, Delete and click to recall\"]", output);
         Assert.Contains("  btn_DefTarget [tip \"Defence target (Tab and right click: formation)\"]\n    BG [sprite btn_DefTarget]\n    indDefForm [sprite ind_DefFormSph]", output);
-        // the defender guards the factory, the interceptor fights the computer's units and comes back for service
+        // the defender guards the factory, the interceptor (its ammunition nearly spent) fights the computer's units and
+        // comes back for service
         Assert.Matches(@"^unit Defender \[Defender at \(-(1[89]|2[0-2])[0-9], -?[0-9]+, [2-6][0-9]\) of Ada\]$", Unit(output, "Defender"));
-        Assert.Matches(@"\[tip ""Interceptor is under attack!""\]\n(  .*\n)*.*\[tip ""Carrier has too little Stemmater to service its ships.""\]", output);
+        // Delete held, a click on its slot calls it back into the hangar
+        Assert.Contains("\n  unit Defender [", Regex.Match(output, @"--recalled\nunit Carrier \[.*\]\n((  .*\n)*)").Value);
+        Assert.Contains("[tip \"Interceptor is under attack!\"]", output);
+        Assert.Contains("[tip \"Carrier has too little Stemmater to service its ships.\"]", output);
     }
 
     [Fact]
     public void E9_SupplyDronesFillHealthEnergyAmmunitionAndFuelOnRequestAndThePaymentIsTaken()
     {
         string output = Run(ShipAndFactory("Supply") + MassToFactory + Select("unit Supply") + MassFromFactory + """
+            select "UI Root/SubMenu/trAmount" B2
+            click "UI Root/SubMenu/btn_TrCargoFrom"
+            aim "unit Factory"
+            key Mouse0
+            mouse 512 700
+            wait 1
             show "unit Supply"
             set "unit Fighter" Unit actualHealth 30
-            set "unit Fighter" Unit actualEnergy 10
+            set "unit Fighter" Unit actualEnergy 390
             set "unit Fighter/Laser(Clone)" Weapon ammunition 2
             wait 25
             set "unit Fighter" Unit remainingRange 500
@@ -379,13 +425,13 @@ public class EconomyTests
             show "UI Root/UnitGUI"
             show "unit Supply"
             """);
-        Assert.EndsWith("of Ada, cargo Mass 250]", Unit(output, "Supply"));
+        Assert.EndsWith("of Ada, cargo Mass 500]", Unit(output, "Supply"));
         // health, energy and ammunition were asked for by the fighter itself; fuel by the button
         string[] panels = output.Split("\nUnitGUI\n").Skip(1).ToArray();
         Assert.Contains("BarRange [slider 0.25]\n  BarHealth [slider 1.00]\n  BarAmmunition [slider 1.00]\n  BarEnergy [slider 0.9", panels[0]);
         Assert.Contains("BarRange [slider 1.00]\n  BarHealth [slider 1.00]\n  BarAmmunition [slider 1.00]", panels[1]);
         // the supply ship paid with its Mass, its drones are back in their modules
-        Assert.DoesNotContain("Mass 250", Unit(output, "Supply", 2));
+        Assert.DoesNotContain("Mass 500", Unit(output, "Supply", 2));
         Assert.Matches(@"  Repair_N\(Clone\)\n    DroneSlot\n    DroneArrivePoint\n    Repair_NDrone\(Clone\) \[", output.Substring(output.LastIndexOf("unit Supply")));
     }
 }

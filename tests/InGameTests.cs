@@ -100,6 +100,8 @@ public class InGameTests
             type "UI Root/UnitGUI/InputName" Packesel
             show "UI Root/UnitGUI"
             show "unit Freighter"
+            click "UI Root/UnitGUI/BtnInfo"
+            show "UI Root/SubMenu"
             """);
         Assert.Contains("""
             UnitGUI
@@ -112,6 +114,7 @@ public class InGameTests
         Assert.Contains("  btnTow [tip \"Tow\"]", output);
         Assert.DoesNotContain("BtnAttack", output);
         Assert.Contains("unit Freighter [Packesel at (-200, 0, -15) of Ada]", output);
+        Assert.Contains("lab_HP \"Health\"\n  lab_HPV \"120  \"", output);
     }
 
     [Fact]

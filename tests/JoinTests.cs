@@ -77,6 +77,12 @@ public class JoinTests
         ada.Do($"type \"{Lobby}Chat/InputChat\" hello Bob");
         HostProcess.Await(bob, Lobby + "Chat/LabelChat", "-Bob: hi Ada\n-Ada: hello Bob", ada, bob);
 
+        // a computer in slot 3 takes spawn 2; removed again, its spawn is offered to the joiner again
+        ada.Do($"click \"{Lobby}PlayerSlots/PlayerSlot3Type\"\nclick \"{Lobby}PlayerSlots/PlayerSlot3Type\"");
+        HostProcess.Await(bob, Lobby + "PRow_1/PopupList PlayerSpawn", "of 4|3|5|6|7|8]", ada, bob);
+        ada.Do($"click \"{Lobby}PlayerSlots/PlayerSlot3Type\"");
+        HostProcess.Await(bob, Lobby + "PRow_1/PopupList PlayerSpawn", "of 4|2|3|5|6|7|8]", ada, bob);
+
         // the joiner leaves: the start menu for him, his row goes on the host
         bob.Do($"click \"{Lobby}BtnLeaveServer\"");
         HostProcess.Await(ada, Lobby + "Chat/LabelChat", "Bob left.", ada, bob);
@@ -97,7 +103,18 @@ public class JoinTests
 
         // back to the start menu and in again; both ready, the host starts the game: it loads on both
         bob.Do($"click \"{Lobby}BtnLeaveServer\"\n" + Joining);
-        string rows = HostProcess.Await(bob, Lobby, "PRow_3", ada, bob);
+        HostProcess.Await(bob, Lobby, "PRow_3", ada, bob);
+        // the server is full (slots 4 to 8 closed): a third program is refused and leaves no trace on the joiner
+        ada.Do(string.Concat(Enumerable.Range(4, 5).Select(i => $"click \"{Lobby}PlayerSlots/PlayerSlot{i}Type\"\n")));
+        using (var carlRun = new HostRun())
+        using (var carl = new HostProcess(carlRun, "Carl"))
+        {
+            carl.Do("wait 1\ntype \"UI Root/StartMenu/InputPlayerName\" Carl\n" + Joining);
+            HostProcess.Await(carl, Lobby + "Chat/LabelChat", "The server is full.", ada, bob, carl);
+            foreach (HostProcess h in new[] { ada, bob, carl }) h.Do("frames 10");
+        }
+        string rows = bob.Show(Lobby);
+        Assert.DoesNotContain("Carl", rows);
         Assert.DoesNotContain("PRow_1", rows);
         Assert.DoesNotContain("PRow_2", rows);
         // his player list holds the players of this session only

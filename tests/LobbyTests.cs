@@ -83,6 +83,7 @@ public class LobbyTests
             select "UI Root/ServerLobby/CRow_2/PopupList PlayerTeam" 1
             select "UI Root/ServerLobby/CRow_2/PopupList PlayerSpawn" 4
             show _NetworkMaster
+            show "UI Root/ServerLobby/PRow_0/PopupList PlayerSpawn"
             click "UI Root/ServerLobby/PlayerSlots/PlayerSlot2Type"
             show "UI Root/ServerLobby"
             show _NetworkMaster
@@ -94,6 +95,9 @@ public class LobbyTests
         Assert.Contains("PlayerSlot2Type [sprite SlotOpen]", removed);
         Assert.DoesNotContain("CRow_2", removed);
         Assert.DoesNotContain("C.G.H.P.", removed);
+        // the removed computer's spawn is offered again
+        Assert.Contains("PopupList PlayerSpawn [popup \"1\" of 1|2|3|5|6|7|8]", output);
+        Assert.Contains("PopupList PlayerSpawn [popup \"1\" of 1|2|3|4|5|6|7|8]", removed);
     }
 
     [Fact]

@@ -298,9 +298,21 @@ public class MissionTests
             set "unit Fighter" Transform position 15,0,-180
             wait 15
             show
+            set "unit Fighter" GameObject name "unit Fighter1"
+            set "unit Fighter" GameObject name "unit Fighter2"
+            set "unit Fighter" GameObject name "unit Fighter3"
+            set "unit Fighter" Unit actualHealth 1
+            set "unit Fighter" Transform position -190,0,-20
+            wait 20
+            echo --later
+            show
             """);
         Assert.Contains("[player C.G.H.P. CompPirate Green team 0 spawn 3 playing]", output);
-        Assert.Equal(3, Units(output, @"\w+", @"C\.G\.H\.P\.").Count(u => u.Contains(", -200)")));
+        string before = output.Substring(0, output.IndexOf("--later"));
+        Assert.Equal(3, Units(before, @"\w+", @"C\.G\.H\.P\.").Count(u => u.Contains(", -200)")));
         Assert.Contains("[tip \"Fighter was destroyed!\"]", output);
+        // the pirates' first fighter, shot down at Ada's base, leaves its fighter and freighter on their own
+        string later = output.Substring(output.IndexOf("--later"));
+        Assert.Equal(2, Units(later, @"\w+", @"C\.G\.H\.P\.").Count(u => u.Contains(", -200)")));
     }
 }

@@ -98,6 +98,8 @@ public class StartMenuTests
         output = host.Run("wait 1\nshow " + row + "\nclick \"" + Menu + "KeyBindings/BtnReset\"\nshow " + row + "\n");
         int reset = output.IndexOf("LabCombo \"Shift\"");
         Assert.True(output.IndexOf("LabCombo \"Z\"") is >= 0 and var read && reset > read, output);
+        // the reset is saved: the next start reads the default again
+        Assert.Contains("LabCombo \"Shift\"", host.Run("wait 1\nshow " + row + "\n"));
     }
 
     [Fact]

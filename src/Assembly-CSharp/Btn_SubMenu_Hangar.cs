@@ -199,7 +199,7 @@ public class Btn_SubMenu_Hangar : MonoBehaviour {
             UIMouseCursor.Set(UIMouseCursor.Mode.selectUnitAsteroid);
             unitGUI.waitForActionTarget(true);
         }
-        else if (KeyCombinationsHandler.Check("UnitIToggleMode", KeyCombination.WhenEvent.OnPress))
+        else if (KeyCombinationsHandler.Check("UnitIToggleMode", KeyCombination.WhenEvent.While))
         {
             if (activeModule.DefFormation == MHangar.DefFormations.sphere)
                 activeModule.DefFormation = MHangar.DefFormations.wall;

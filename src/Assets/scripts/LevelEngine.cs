@@ -276,7 +276,7 @@ public class LevelEngine : MonoBehaviour
                         {
                             GameObject pirUnit = startPirateUnits[i].GetAssembledGlobalUnit(comSpawn.transform, player.ID);
                             pirUnit.GetComponent<Unit>().CargoTransfer(gama);
-                            if (i == 0) pirUnit.AddComponent<AIPSpawn>().LoadTiersFromXMLFile(GameSettings.pathAIPlayerTiers + "CompEasy.xml"); //the pirates' AI player
+                            pirUnit.AddComponent<AIPSpawn>().LoadTiersFromXMLFile(GameSettings.pathAIPlayerTiers + "CompEasy.xml"); //the pirates' AI player
                             comSpawn.transform.Translate(15, 0, 0);
                         }
                     }

@@ -34,10 +34,10 @@ public class Btn_CaUnitBuildHandler : MonoBehaviour
         }
         LevelEngine.IgnoreInputs();
 
-        if (KeyCombinationsHandler.Check("SelectTarget", KeyCombination.WhenEvent.OnPress)) {
+        if (KeyCombinationsHandler.Check("SelectTarget", KeyCombination.WhenEvent.OnPress) && !KeyCombinationsHandler.Check("DeleteTarget", KeyCombination.WhenEvent.While)) {
             this.activeModule.QueueCaUnit(templateIndex);
         }
-        if (KeyCombinationsHandler.Check("DeleteTarget", KeyCombination.WhenEvent.OnPress)) {
+        if (KeyCombinationsHandler.Check("DeleteTarget", KeyCombination.WhenEvent.While)) {
             this.activeModule.RemoveLastQueuedOf(templateIndex);
         }
     }

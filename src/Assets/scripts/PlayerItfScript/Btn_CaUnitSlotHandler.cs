@@ -27,7 +27,7 @@ public class Btn_CaUnitSlotHandler : MonoBehaviour
         {
             activeCaUnitUnit.Deploy();
         }
-        if (KeyCombinationsHandler.Check("DeleteTarget", KeyCombination.WhenEvent.OnPress))
+        if (KeyCombinationsHandler.Check("DeleteTarget", KeyCombination.WhenEvent.While))
         {
             activeCaUnitUnit.Recall();
         }

@@ -20,6 +20,7 @@ public class Btn_GrpStopAll : MonoBehaviour {
 			LevelEngine.IgnoreInputs();
 			
 			groupGUI.ActiveGroup.StopAll();
+			groupGUI.ActiveGroup.PositionHandler.SetToAvgGroupPosition();
 		}
 	}
 }

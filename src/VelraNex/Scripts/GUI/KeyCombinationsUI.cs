@@ -51,6 +51,7 @@ public class KeyCombinationsUI : MonoBehaviour {
 
 	public void OnReset() {
 		keyCombinationsHandler.LoadDefaults();
+		keyCombinationsHandler.SaveTo(GameSettings.pathKeyCombinations);
 		ReDraw();
 	}
 

@@ -2058,9 +2058,9 @@ public class Unit : GamePiece {
 			MCargo.CargoBox[] oldCargoHolderCargo = null;
 			GameObject oldModuleGameObject = nextTarget.transform.parent.gameObject;
 			Unit oldModuleUnit = oldModuleGameObject.GetComponent<Unit>();
-			if(!oldModuleUnit.StaticModules)
+			if(!oldModuleUnit.StaticModules && (targetModuleSlot < oldModuleUnit.modules.Length) && (Module.getSizeFromTag(oldModuleUnit.moduleSlots[targetModuleSlot].tag) >= Module.getSizeFromTag(nextTarget.tag)))
 			{
-				if(CargoCheck(imCost) && (targetModuleSlot < oldModuleUnit.modules.Length) && (Module.getSizeFromTag(oldModuleUnit.moduleSlots[targetModuleSlot].tag) >= Module.getSizeFromTag(nextTarget.tag)))
+				if(CargoCheck(imCost))
 				{
 					CargoTransfer(imCost);
 					if(oldModuleUnit.modules[targetModuleSlot] != null)
@@ -2141,7 +2141,7 @@ public class Unit : GamePiece {
 				Asteroid target = (nextTarget.GetComponent<Asteroid>());
 				MCargo.CargoBox[] cargoToTransfer = MCargo.GoodsOf(MCargo.CargoType.Mass, Mathf.Min(capacityLeft, target.GetAmountFromMinersOf(Owner, cargoType)));
 				CargoDefrag();
-				CargoTransfer(cargoToTransfer);
+				CargoTransfer(MCargo.GetGoodsCopy(cargoToTransfer));
 				target.TransferCargoFromMiners(Owner, MCargo.Negate(cargoToTransfer));
 				InvokeNextRoutePosition(routePositionWaitTime*4);
 			}

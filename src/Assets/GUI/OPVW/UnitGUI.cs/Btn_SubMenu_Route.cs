@@ -90,6 +90,7 @@ public class Btn_SubMenu_Route : MonoBehaviour {
 		if(KeyCombinationsHandler.Check("SelectTarget", KeyCombination.WhenEvent.OnPress)){
 			// Wipe and prepare menu
 			subMenuGUI.Wipe();
+			btnCopy = null;
 			subMenuGUI.Title = "routeList";
 			lastRouteItemCount = -1;	// reset, to make Sure, route List gets redrawed
 
@@ -325,7 +326,8 @@ public class Btn_SubMenu_Route : MonoBehaviour {
 				   && oriRI.getRouteItemType() != RouteItem.RouteItemType.buildModule
 				   && oriRI.getRouteItemType() != RouteItem.RouteItemType.dummy
 				   && oriRI.getRouteItemType() != RouteItem.RouteItemType.finalizeBuild
-				   && oriRI.getRouteItemType() != RouteItem.RouteItemType.buildUnit)
+				   && oriRI.getRouteItemType() != RouteItem.RouteItemType.buildUnit
+				   && oriRI.getRouteItemType() != RouteItem.RouteItemType.startMarker)
 					activeUnitUnit.addRoutetarget(new RouteItem(oriRI));
 			}
 			// Start route

@@ -446,6 +446,8 @@ public class ServerLobby : MonoBehaviour {
                 lobbyChat.AddNewSystemMessage("NM-DCSM|" + playerName + "|" + player.ipAddress );
                 return;
             }
+            if (FindFreePlayerRow() < 0) // server is full: refuse before the player is announced
+            { networkView.RPC("ServerFull", player); return; }
 
             // add player to server player list
             int afPlayerID = networkMaster.AddNewPlayerServer(player, playerName);
@@ -677,6 +679,8 @@ public class ServerLobby : MonoBehaviour {
         // remove player row
         if (playerRows[row] != null)
             Destroy(playerRows[row]);
+        playerRows[row] = null;
+        UpdateLocalSpawnPointSelection();
     }
 
     public void OnSlotTypeChange( string rowNumberStr )

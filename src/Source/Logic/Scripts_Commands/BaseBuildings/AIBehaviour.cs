@@ -85,6 +85,7 @@ public class AIBehaviour : MonoBehaviour
 
     protected bool IsAIPlayerAlive()
     {
+        if (SubjectUnit.Owner.aiPlayer == null) SubjectUnit.Owner.aiPlayer = AIPlayer.FindAIPlayerFor(SubjectUnit.Owner);
         if (SubjectUnit.Owner.aiPlayer == null)
             return false;
 
