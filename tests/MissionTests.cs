@@ -255,12 +255,14 @@ public class MissionTests
         Assert.DoesNotContain("unit Fighter [Fighter at (90, 0, 40) of Ada]", shows[2]);
     }
 
-    // the computer's tiers: a mining station, a supply ship that has no Mass for its drones, a freighter
+    // the computer's tiers: a mining station, a supply ship that has no Mass for its drones, a freighter; a scout
+    // after 100 s, when the only tier has ended and stays on with its time still counting
     const string SupplyTiers = """
-        <aiPlayerTiers><aiPlayerTier description="test" duration="600" unitLimit="50" minWaveSize="2"><tierUnits>
+        <aiPlayerTiers><aiPlayerTier description="test" duration="100" unitLimit="50" minWaveSize="2"><tierUnits>
           <aiPlayerTierUnit unitTemplateName="MiningStation" baseCount="1" maxSpawnCount="1"/>
           <aiPlayerTierUnit unitTemplateName="Supply" baseCount="1" maxSpawnCount="1"/>
           <aiPlayerTierUnit unitTemplateName="Freighter" baseCount="1" maxSpawnCount="1"/>
+          <aiPlayerTierUnit unitTemplateName="Scout" baseCount="0" countIncrement="1" intervallTime="100" maxSpawnCount="1"/>
         </tierUnits></aiPlayerTier></aiPlayerTiers>
         """;
 
@@ -287,6 +289,7 @@ public class MissionTests
         // the supply ship reported no Mass for its drones: a freighter loaded the station's and brought it
         Assert.Contains(Units(output, "Freighter", @"C\.G\.H\.P\."), u => u.Contains(", cargo Mass "));
         Assert.Contains(Units(output, "Supply", @"C\.G\.H\.P\."), u => u.Contains(", cargo Mass "));
+        Assert.NotEmpty(Units(output, "Scout", @"C\.G\.H\.P\."));
     }
 
     [Fact]

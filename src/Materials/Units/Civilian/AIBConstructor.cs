@@ -43,9 +43,9 @@ public class AIBConstructor : AIBehaviour
         }
     }
 
-    protected override void OnTick()
+    protected override bool OnTick()
     {
-
+        return true;
     }
 
     private UnitTemplate GetBuildableTemplateWithAbility(Module.Abilitys ability)
@@ -76,7 +76,7 @@ public class AIBConstructor : AIBehaviour
         {
             if ((a.transform.position - destination).sqrMagnitude < sqrDist && a.GetFreeSlots() >= 2)
             {
-                sqrDist = (a.transform.position - SubjectUnit.transform.position).sqrMagnitude;
+                sqrDist = (a.transform.position - destination).sqrMagnitude;
                 target = a;
             }
         }
@@ -86,7 +86,7 @@ public class AIBConstructor : AIBehaviour
 
             if (buildTemplate != null)
             {
-                while (target.GetFreeSlots() > 0 && count_done <= count)
+                while (target.GetFreeSlots() > 0 && count_done < count)
                 {
                     GameObject phantom = (GameObject)Instantiate(UnitGUI.Instance.phantom, SubjectUnit.transform.position + SubjectUnit.transform.forward * (SubjectUnit.Radius + buildTemplate.getUnitRadius()), Quaternion.identity);
                     phantom.GetComponent<Phantom>().setUnitToBuild(buildTemplate.gameObject, SubjectUnit.Owner.ID);

@@ -89,7 +89,11 @@ public class MissionHandler : MonoBehaviour
         else //if client: initialize locally and dont sync
         {
             MissionObject missionObj = GetMissionObject(key);
-            
+            if (missionObj == null)
+            {
+                return null;
+            }
+
             //sync new options with server
             missionObj.localizedName = localizedName;
             missionObj.ScanRadius = scanRadius;

@@ -454,6 +454,7 @@ public class MissionObject : GamePiece
     {
         transform.parent = originalParent;
         originalParent = null;
+        snapTarget = null;
         if (particleSystem != null)
         {
             particleSystem.Play();

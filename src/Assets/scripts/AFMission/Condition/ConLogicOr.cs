@@ -28,7 +28,7 @@ public class ConLogicOr : Condition
 	
 	public override string StatusString (AFPlayer player)
 	{
-		if(this.conditions == null){return string.Empty;}
+		if(this.conditions == null || this.conditions.Length == 0){return string.Empty;}
 		
 		string tmp = string.Empty;
 		for(int i = 0; i < conditions.Length; i++)

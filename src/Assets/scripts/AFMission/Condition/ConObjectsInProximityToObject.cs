@@ -76,9 +76,9 @@ public class ConObjectsInProximityToObject : Condition
 		{
 			if(this.missionObjects[i] != null)
 			{
-				res = res + "\n " + this.missionObjects[i].localizedName + ": " +  Localization.instance.Get((valiues[i] == 1)?"MCon-Yes":"MCon-No");
+				res = res + "\n " + this.missionObjects[i].localizedName + ": " +  Localization.instance.Get((i < valiues.Length && valiues[i] == 1)?"MCon-Yes":"MCon-No");
 			}
 		}
-		return this.nameLocKey + "|" +this.missionObjectTarget.localizedName + "|" +  res;
+		return this.nameLocKey + "|" +(this.missionObjectTarget != null ? this.missionObjectTarget.localizedName : string.Empty) + "|" +  res;
 	}
 }

@@ -54,7 +54,7 @@ public class ConPlayerDominatesObject : Condition
 	{
 		int cDom = 0;
 		string cStr = string.Empty;
-		for(int i =0; i < this.missionObjects.Length; i++)
+		for(int i =0; this.missionObjects != null && i < this.missionObjects.Length; i++)
 		{
 			if(this.missionObjects[i] != null)
 			{
@@ -63,7 +63,7 @@ public class ConPlayerDominatesObject : Condition
 				cStr = cStr + ", " + this.missionObjects[i].localizedName;
 			}
 		}
-		cStr = cStr.Substring(2);
+		cStr = cStr != string.Empty ? cStr.Substring(2) : string.Empty;
 		return this.nameLocKey + "|" + cStr + "|" + cDom + "|" + limit;
 	}
 }

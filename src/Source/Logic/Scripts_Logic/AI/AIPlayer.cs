@@ -117,6 +117,7 @@ public class AIPlayer : MonoBehaviour
 		if(tierIndex < 0 || tierIndex > (tiers.Length - 1))
 		{
 			tierIndex = (tiers.Length - 1);
+			totalDuration -= tiers[tierIndex].duration;
 		}
         timeInTier = TimeSinceStart - totalDuration;
     }

@@ -72,7 +72,7 @@ public class AIBMConstructor : AIBModule {
 		Asteroid[] asteroids = Asteroid.Asteroids;
 		foreach(Asteroid ast in asteroids) {
 			if((ast.transform.position-destination).sqrMagnitude < minAsteroidSquaredDist && ast.GetFreeSlots() >= 2) {
-				minAsteroidSquaredDist = (ast.transform.position-SubjectUnit.transform.position).sqrMagnitude;
+				minAsteroidSquaredDist = (ast.transform.position-destination).sqrMagnitude;
 				subjectAst = ast;
 			}
 		}		
@@ -80,7 +80,7 @@ public class AIBMConstructor : AIBModule {
 		if(subjectAst != null) {
 			UnitTemplate minerTemplate = GetBuildableTemplateWithAbility(ability);
 			if(minerTemplate != null) {			
-				while(subjectAst.GetFreeSlots() > 0 && i <= count) {
+				while(subjectAst.GetFreeSlots() > 0 && i < count) {
 					GameObject phantomGO = (GameObject)Instantiate(UnitGUI.Instance.phantom, 
 				                           		                SubjectUnit.transform.position+SubjectUnit.transform.forward*(SubjectUnit.Radius+minerTemplate.getUnitRadius()), Quaternion.identity);
 					phantomGO.GetComponent<Phantom>().setUnitToBuild(minerTemplate, SubjectUnit.Owner.ID);

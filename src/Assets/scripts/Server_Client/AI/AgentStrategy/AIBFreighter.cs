@@ -110,7 +110,7 @@ public class AIBFreighter : AIBehaviour {
 		
 		// Check Range
 		float tripLength, toFromSrc;
-		toFromSrc = (toUnit.transform.position - transform.position).magnitude;			
+		toFromSrc = (fromUnits[0].transform.position - transform.position).magnitude;			
 		tripLength = toFromSrc + (toUnit.transform.position - fromUnits[0].transform.position).magnitude;
 		if(SubjectUnit.MaxRange < tripLength)
 			return false;			

@@ -126,6 +126,7 @@ public class Mission
 		fail = new List<Condition>();
 
 		XmlElement root = GetMissionsXmlElement(filepath);
+		if (root == null) return false;
 		XmlNodeList missionList = root.GetElementsByTagName("mission");
 		XmlElement mission = null;
 		for (int i = 0; i < missionList.Count && mission == null; i++)
@@ -217,7 +218,7 @@ public class Mission
         float value = 0;
         try
         {
-            value = Convert.ToSingle(valueStr);
+            value = Convert.ToSingle(valueStr, System.Globalization.CultureInfo.InvariantCulture);
         }
         catch
         {
