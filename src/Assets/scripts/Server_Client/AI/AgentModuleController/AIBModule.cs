@@ -58,15 +58,15 @@ public class AIBModule : MonoBehaviour {
 		subjectModule = transform.GetComponent<Module>();
 		
 		// Remoce Script If not suitable
-		if(subjectUnit == null || subjectModule == null) {
-			Destroy(this);
-			return;
-		}
-		if(subjectUnit.Owner.playerType == AFPlayer.Type.human) {
+		if(subjectUnit == null || subjectUnit.Owner.playerType == AFPlayer.Type.human) {
 			Destroy(this);
 			return;
 		}
 		if(!subjectUnit.Owner.IsHandledByLocalClient()) {
+			Destroy(this);
+			return;
+		}
+		if(subjectUnit == null || subjectModule == null) {
 			Destroy(this);
 			return;
 		}
