@@ -151,6 +151,12 @@ public class InGameTests
             slide "UI Root/GroupGUI/SliderFormationWidth" 0.5
             show "UI Root/GroupGUI"
             show "UI Root/Chat/LabelChat"
+            key Alpha1
+            hold LeftControl
+            key Alpha1
+            release LeftControl
+            key Alpha1
+            show "UI Root/GroupGUI"
             """);
         string[] groups = output.Split("GroupGUI\n").Skip(1).ToArray();
         // the box held all four units; the fighters, selected as a class, went on to group 2
@@ -163,6 +169,8 @@ public class InGameTests
         Assert.Contains("btn_unit_0 [tip \"Fighter\"]", groups[2]);
         Assert.Contains("btn_unit_1 [tip \"Fighter\"]", groups[2]);
         Assert.Contains("Selection stored as group 1.\nSelection added to group 2.", output);
+        // group 1, selected and stored as group 1 again, stays
+        Assert.Contains("btn_unit_1 [tip \"Freighter\"]", groups[3]);
     }
 
     [Fact]

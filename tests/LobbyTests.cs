@@ -107,6 +107,7 @@ public class LobbyTests
         string maps = Path.Combine(host.Dir, "data", "Maps");
         File.WriteAllText(Path.Combine(maps, "Duel.xml"), File.ReadAllText(Path.Combine(maps, "Tiny.xml"))
             .Replace("A small map for two to four players.", "Two players face to face.").Replace("Tiny.png", "Duel.png"));
+        File.WriteAllText(Path.Combine(maps, "README"), "not a map");   // a file without an ending is no map
         string output = Run(host, Hosting + """
             select "UI Root/ServerLobby/PopupList Map" Duel
             show "UI Root/ServerLobby/PopupList Map"

@@ -228,6 +228,7 @@ public class LevelEngine : MonoBehaviour
             Invoke("placePlayer", 0.25f);
             return;
         }
+        placeTrys = 0;
 
         camMovement.setCenterHard(playerSpawn.transform.position);
         camMovement.SetLRRotationHard(playerSpawn.transform.rotation.eulerAngles.y);
@@ -313,7 +314,7 @@ public class LevelEngine : MonoBehaviour
             DebugLiveMsg.SetMsg(
                 "FPS:" + (avgFPS / framesAdded).ToString("###.##")
                 + "\nTime:" + Time.time);
-            if (Time.time % 0.5f == 0)
+            if (Time.time % 0.5f < Time.deltaTime)
             {
                 avgFPS = 0;
                 framesAdded = 0;
@@ -654,7 +655,7 @@ public class LevelEngine : MonoBehaviour
                 if (Input.GetKeyDown(KeyCode.Alpha1))
                 {
                     //delete group if old group on index
-                    if ((groups[1] != null))
+                    if ((groups[1] != null) && groups[1] != groups[0])
                         Destroy(groups[1].gameObject);
 
                     groups[1] = groups[0];
@@ -664,7 +665,7 @@ public class LevelEngine : MonoBehaviour
                 if (Input.GetKeyDown(KeyCode.Alpha2))
                 {
                     //delete group if old group on index
-                    if ((groups[2] != null))
+                    if ((groups[2] != null) && groups[2] != groups[0])
                         Destroy(groups[2].gameObject);
 
                     groups[2] = groups[0];
@@ -674,7 +675,7 @@ public class LevelEngine : MonoBehaviour
                 if (Input.GetKeyDown(KeyCode.Alpha3))
                 {
                     //delete group if old group on index
-                    if ((groups[3] != null))
+                    if ((groups[3] != null) && groups[3] != groups[0])
                         Destroy(groups[3].gameObject);
 
                     groups[3] = groups[0];
@@ -684,7 +685,7 @@ public class LevelEngine : MonoBehaviour
                 if (Input.GetKeyDown(KeyCode.Alpha4))
                 {
                     //delete group if old group on index
-                    if ((groups[4] != null))
+                    if ((groups[4] != null) && groups[4] != groups[0])
                         Destroy(groups[4].gameObject);
 
                     groups[4] = groups[0];
@@ -694,7 +695,7 @@ public class LevelEngine : MonoBehaviour
                 if (Input.GetKeyDown(KeyCode.Alpha5))
                 {
                     //delete group if old group on index
-                    if ((groups[5] != null))
+                    if ((groups[5] != null) && groups[5] != groups[0])
                         Destroy(groups[5].gameObject);
 
                     groups[5] = groups[0];
@@ -704,7 +705,7 @@ public class LevelEngine : MonoBehaviour
                 if (Input.GetKeyDown(KeyCode.Alpha6))
                 {
                     //delete group if old group on index
-                    if ((groups[6] != null))
+                    if ((groups[6] != null) && groups[6] != groups[0])
                         Destroy(groups[6].gameObject);
 
                     groups[6] = groups[0];
@@ -714,7 +715,7 @@ public class LevelEngine : MonoBehaviour
                 if (Input.GetKeyDown(KeyCode.Alpha7))
                 {
                     //delete group if old group on index
-                    if ((groups[7] != null))
+                    if ((groups[7] != null) && groups[7] != groups[0])
                         Destroy(groups[7].gameObject);
 
                     groups[7] = groups[0];
@@ -724,7 +725,7 @@ public class LevelEngine : MonoBehaviour
                 if (Input.GetKeyDown(KeyCode.Alpha8))
                 {
                     //delete group if old group on index
-                    if ((groups[8] != null))
+                    if ((groups[8] != null) && groups[8] != groups[0])
                         Destroy(groups[8].gameObject);
 
                     groups[8] = groups[0];
@@ -734,7 +735,7 @@ public class LevelEngine : MonoBehaviour
                 if (Input.GetKeyDown(KeyCode.Alpha9))
                 {
                     //delete group if old group on index
-                    if ((groups[9] != null))
+                    if ((groups[9] != null) && groups[9] != groups[0])
                         Destroy(groups[9].gameObject);
 
                     groups[9] = groups[0];
@@ -744,7 +745,7 @@ public class LevelEngine : MonoBehaviour
                 if (Input.GetKeyDown(KeyCode.Alpha0))
                 {
                     //delete group if old group on index
-                    if ((groups[10] != null))
+                    if ((groups[10] != null) && groups[10] != groups[0])
                         Destroy(groups[10].gameObject);
 
                     groups[10] = groups[0];
@@ -926,7 +927,10 @@ public class LevelEngine : MonoBehaviour
         if (KeyCombinationsHandler.Check("PatrolKey", KeyCombination.WhenEvent.OnRelease))
         {
             if (aPatrol.childCount <= 2)
+            {
                 Destroy(aPatrol.gameObject);
+                UIMouseCursor.Set(UIMouseCursor.Mode.standart);
+            }
             else
             {
                 Transform curPoint = aPatrol.GetChild(aPatrol.childCount - 1);

@@ -89,7 +89,7 @@ public class ServerLobby : MonoBehaviour {
         }
         else if (serverURL == "localhost")
         {
-            Network.InitializeServer(8, serverPort, false);
+            Network.InitializeServer(GameSettings.maxPlayer, serverPort, false);
 
             // activate start server button
             btnStartServer.SetActive(true);
@@ -174,10 +174,12 @@ public class ServerLobby : MonoBehaviour {
             {
                 string[] fileParts = mapFiles[i].Split('/');
                 string[] fileEnding = fileParts[fileParts.Length - 1].Split('.');
-                if ( fileEnding[1] == "xml" )
+                if ( fileEnding.Length == 2 && fileEnding[1] == "xml" )
+                {
                     mapList.items.Add( fileEnding[0] );
-                if ( i == 0 )
-                    mapList.value = fileEnding[0]; // set the first entry as default value
+                    if ( mapList.items.Count == 1 )
+                        mapList.value = fileEnding[0]; // set the first entry as default value
+                }
             }
             mapList.items.Sort();
         }
