@@ -229,7 +229,10 @@ public class Map : MonoBehaviour {
 		{
 			XmlElement eN	= (XmlElement)eNebulas.ChildNodes.Item(i);
 
-			GameObject go	= (GameObject)Network.Instantiate(FindPrefabWithName(nebulaPrefabs,eN.GetAttribute("prefabName")),Vector3.zero,Quaternion.identity,(int)GameSettings.NetGroup.InGame);
+			GameObject prefab = FindPrefabWithName(nebulaPrefabs,eN.GetAttribute("prefabName"));
+			if( prefab == null)
+				prefab = nebulaPrefabs[0];
+			GameObject go	= (GameObject)Network.Instantiate(prefab,Vector3.zero,Quaternion.identity,(int)GameSettings.NetGroup.InGame);
 			
 			XmlParserGameObject.SetGameObjectFromXmlElem(go,eN);
 		

@@ -68,7 +68,7 @@ public class WWWFetch : MonoBehaviour {
 					}
 					Destroy(this);
 				}	// Timeout
-				if( !string.IsNullOrEmpty(www.error) ){
+				else if( !string.IsNullOrEmpty(www.error) ){
 					switch(mode){
 						case Mode.callback:
 							if(callbackError != null) callbackError(www);

@@ -12,7 +12,7 @@ public class XmlParserGameObject{
 		return element;
 	}
 	
-	public static void SetGameObjectFromXmlElem(GameObject subject, XmlElement element) {
+	public static GameObject SetGameObjectFromXmlElem(GameObject subject, XmlElement element) {
 		if(subject == null) subject = new GameObject();
 		subject.name = element.GetAttribute("name");
 		XmlNodeList nodeList = element.GetElementsByTagName("transform");
@@ -20,6 +20,7 @@ public class XmlParserGameObject{
 		subject.transform.position = transformVals[0];
 		subject.transform.rotation = Quaternion.Euler(transformVals[1]);
 		subject.transform.localScale = transformVals[2];
+		return subject;
 	}
 	
 	public static GameObject GetGameObjectFromXmlElem(XmlElement element) {
@@ -46,14 +47,14 @@ public class XmlParserGameObject{
 	
 	public static XmlElement GetXmlElemFromVector3(XmlDocument xmlDoc, string name, Vector3 vector) {
 		XmlElement xmlVector = xmlDoc.CreateElement(name);
-		xmlVector.SetAttribute("x", vector.x.ToString()); 
-		xmlVector.SetAttribute("y", vector.y.ToString()); 
-		xmlVector.SetAttribute("z", vector.z.ToString());
+		xmlVector.SetAttribute("x", vector.x.ToString(System.Globalization.CultureInfo.InvariantCulture)); 
+		xmlVector.SetAttribute("y", vector.y.ToString(System.Globalization.CultureInfo.InvariantCulture)); 
+		xmlVector.SetAttribute("z", vector.z.ToString(System.Globalization.CultureInfo.InvariantCulture));
 		return xmlVector;
 	}
 	
 	public static Vector3 GetVector3FromXmlElem(XmlElement element) {
-		return new Vector3( System.Convert.ToSingle(element.GetAttribute("x")), System.Convert.ToSingle(element.GetAttribute("y")), System.Convert.ToSingle(element.GetAttribute("z")) );
+		return new Vector3( System.Convert.ToSingle(element.GetAttribute("x"), System.Globalization.CultureInfo.InvariantCulture), System.Convert.ToSingle(element.GetAttribute("y"), System.Globalization.CultureInfo.InvariantCulture), System.Convert.ToSingle(element.GetAttribute("z"), System.Globalization.CultureInfo.InvariantCulture) );
 	}
 	
 	public static XmlNode[] GetChildElementsByTagName(XmlElement xmlElem, string childrenTagName) {
@@ -79,7 +80,7 @@ public class XmlParserGameObject{
 	public static float ParseNumber(string valueStr, float fallback) {
 		float value = 0;
 		try{
-			value = System.Convert.ToSingle(valueStr);
+			value = System.Convert.ToSingle(valueStr, System.Globalization.CultureInfo.InvariantCulture);
 		}catch{
 			value = fallback;
 		}

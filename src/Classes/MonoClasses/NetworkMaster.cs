@@ -187,8 +187,9 @@ public class NetworkMaster : MonoBehaviour {
 	/// <summary>
 	/// fetch ServerInfo
 	/// </summary>
-	/// <returns>The server info pack and nill this.</returns>
+	/// <returns>The server info pack and nill this; null while no reply has arrived.</returns>
 	public ServerInfo GetServerInfo () {
+		if (aServerInfo == null) return null;
 		ServerInfo retVal = new ServerInfo ();
 		retVal.connectedPlayer 	= aServerInfo.connectedPlayer;
 		retVal.maxPlayers 		= aServerInfo.maxPlayers;
@@ -524,7 +525,7 @@ public class NetworkMaster : MonoBehaviour {
 		for (int i = 0; i < afPlayers.size; i++) {
 			if (afPlayers[i].NwPlayer == player) {
 				afPlayers.RemoveAt(i);
-				return;
+				break;
 			}
 		}
 		if(LocalPlayer != null && LocalPlayer.NwPlayer == player){

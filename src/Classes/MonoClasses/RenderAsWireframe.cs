@@ -31,6 +31,7 @@ public class RenderAsWireframe : MonoBehaviour {
     // Draw a line in world coordinates
     void OnPostRender() {
         GL.PushMatrix();
+        lineMaterial.SetPass( 0 );
         // Draw lines
         GL.Begin( (int)GL.LINES );
         GL.Color( new Color( 1.0F, 1.0F, 1.0F, 0.5F ) );

@@ -28,8 +28,11 @@ public class SaveLoad {
         BinaryFormatter bformatter = new BinaryFormatter();
 		bformatter.Binder = new VersionDeserializationBinder(); 
 
-        data = (SaveData)bformatter.Deserialize(stream);
-        stream.Close();
+        try {
+            data = (SaveData)bformatter.Deserialize(stream);
+        } finally {
+            stream.Close();
+        }
 		
 		return data;
     }

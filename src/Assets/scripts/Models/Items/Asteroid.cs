@@ -329,7 +329,7 @@ public class Asteroid : GamePiece {
 		XmlElement root = xmlDoc.CreateElement("asteroidCustomization");
 		root.SetAttribute("materialName",this.renderer.sharedMaterial.name);
 		root.SetAttribute("unminedMass",unminiedMass.ToString());
-		root.SetAttribute("scale",this.transform.localScale.x.ToString());
+		root.SetAttribute("scale",this.transform.localScale.x.ToString(System.Globalization.CultureInfo.InvariantCulture));
 		
 		root.AppendChild(XmlParserGameObject.GetXmlElemFromVector3(xmlDoc,"animRotation",rotationOffset));
 		
@@ -341,7 +341,7 @@ public class Asteroid : GamePiece {
 		XmlElement customization = (XmlElement) elementAsteroid.GetElementsByTagName("asteroidCustomization").Item(0);
 		
 		CustomizeMass(System.Convert.ToInt32(customization.GetAttribute("unminedMass")));
-		CustomizeScale(System.Convert.ToSingle(customization.GetAttribute("scale")));
+		CustomizeScale(System.Convert.ToSingle(customization.GetAttribute("scale"), System.Globalization.CultureInfo.InvariantCulture));
 		CustomizeRotationAnim(XmlParserGameObject.GetVector3FromXmlElem((XmlElement) customization.GetElementsByTagName("animRotation").Item(0)));
 	}
 	public void CustomizeFromXmlElement(XmlElement elementAsteroid, Material[] asteroidMaterials)
@@ -351,7 +351,7 @@ public class Asteroid : GamePiece {
 		CustomizeMat(FindMaterialWithName(asteroidMaterials,customization.GetAttribute("materialName")));
 		
 		CustomizeMass(System.Convert.ToInt32(customization.GetAttribute("unminedMass")));
-		CustomizeScale(System.Convert.ToSingle(customization.GetAttribute("scale")));
+		CustomizeScale(System.Convert.ToSingle(customization.GetAttribute("scale"), System.Globalization.CultureInfo.InvariantCulture));
 		CustomizeRotationAnim(XmlParserGameObject.GetVector3FromXmlElem((XmlElement) customization.GetElementsByTagName("animRotation").Item(0)));
 	}
 	

@@ -27,7 +27,7 @@ public class CamMovement : MonoBehaviour {
 
 
 	void Start () {
-		cammera.transform.position = Vector3.back;
+		cammera.transform.localPosition = Vector3.back;
 		setCamDistance(initialCamDist);
 		rotateLRBy( initialCamRotLR);
 		rotateUDBy( initialCamRotUD);
