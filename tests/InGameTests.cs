@@ -208,6 +208,19 @@ public class InGameTests
     }
 
     [Fact]
+    public void G1_APlayerWhoCouldNotBePlacedIsPlacedInTheNextGame()
+    {
+        using var host = new HostRun();
+        // on this map the first spawn point lies at the origin, where no player is ever placed
+        string maps = Path.Combine(host.Dir, "data", "Maps");
+        File.WriteAllText(Path.Combine(maps, "Centre.xml"), File.ReadAllText(Path.Combine(maps, "Tiny.xml")).Replace("x=\"-200\"", "x=\"0\""));
+        string output = host.Run(HostRun.Hosted("select \"UI Root/ServerLobby/PopupList Map\" Centre") + "wait 13\nkey F10\n"
+            + "click \"UI Root/MainMenu/BtnMainMenu\"\n" + HostRun.Hosted("select \"UI Root/ServerLobby/PopupList Map\" Tiny") + "wait 1\nshow\n");
+        Assert.Contains("Could not place player", output);
+        Assert.Contains("\nunit Mothership [Mothership at (-200, 0, 0) of Ada", output);
+    }
+
+    [Fact]
     public void G6_TheDebugScreenShowsFpsTimeAndObjectCounts()
     {
         string output = Run(HostRun.Hosted() + "key F3\nshow \"UI Root/DebugLiveMsg\"\n");

@@ -154,6 +154,7 @@ public class LevelEngine : MonoBehaviour
         MainMenuUIPanel.SetActive(false);
 
         escapeLevel = 0;
+        placeTrys = 0;
 
         camMovement = gameObject.GetComponent<CamMovement>();
         networkMaster = (NetworkMaster)FindObjectOfType(typeof(NetworkMaster));
@@ -228,7 +229,6 @@ public class LevelEngine : MonoBehaviour
             Invoke("placePlayer", 0.25f);
             return;
         }
-        placeTrys = 0;
 
         camMovement.setCenterHard(playerSpawn.transform.position);
         camMovement.SetLRRotationHard(playerSpawn.transform.rotation.eulerAngles.y);
