@@ -229,6 +229,7 @@ public class LevelEngine : MonoBehaviour
             Invoke("placePlayer", 0.25f);
             return;
         }
+        placeTrys = 0;
 
         camMovement.setCenterHard(playerSpawn.transform.position);
         camMovement.SetLRRotationHard(playerSpawn.transform.rotation.eulerAngles.y);
