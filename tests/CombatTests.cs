@@ -136,6 +136,7 @@ public class CombatTests
             wait 30
             echo --done
             show "UI Root/UnitGUI/BtnRoute"
+            show "UI Root/SubMenu"
             show "unit Fighter"
             wait 2
             show "unit Fighter"
@@ -159,6 +160,8 @@ public class CombatTests
         Assert.DoesNotContain("RouteI3", Part(output, "deleted"));
         // not repeating any more: the route runs out and the unit stops
         Assert.Contains("Lable_RouteCount \"0\"", Part(output, "done"));
+        Assert.DoesNotContain("RouteI", Part(output, "done"));   // the route's buttons go with it, the copy button stays
+        Assert.Contains("btn_RouteCopy", Part(output, "done"));
         Assert.Equal(at[3], at[4]);
     }
 
@@ -274,12 +277,22 @@ public class CombatTests
             show "UI Root/UnitGUI/BtnAttack/IndBroadside"
             key B
             show "UI Root/UnitGUI/BtnAttack/IndBroadside"
+            set "unit Fighter" GameObject name "unit Fighter1"
+            """ + Click("unit Fighter1") + """
+            click "UI Root/UnitGUI/BtnAttack"
+            key K
+            """ + Click("unit Mothership") + """
+            key G
+            echo --reselected
+            show "UI Root/UnitGUI/BtnAttack/IndAttackMode"
             """);
         Assert.Contains("IndAttackMode [sprite ind_HoldFire]", output);
         Assert.DoesNotMatch("LaserBolt|Explosion", Part(output, "quiet"));
         Assert.Contains("IndAttackMode [sprite ind_HoldPosition]", output);
         Assert.Matches("LaserBolt|Explosion", Part(output, "firing"));    // shots in flight or their hits
         Assert.Contains("IndBroadside [sprite ind_Broadside_R]\nIndBroadside [sprite ind_Broadside_L]\nIndBroadside [sprite ind_Broadside_F]", output);
+        // a unit destroyed while its attack button waits for a target leaves no waiting button behind
+        Assert.Contains("IndAttackMode [sprite ind_Follow]", Part(output, "reselected"));
     }
 
     [Fact]

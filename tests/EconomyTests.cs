@@ -350,6 +350,15 @@ public class EconomyTests
             wait 20
             show "unit Carrier"
             click "UI Root/SubMenu/btn_DefTarget"
+            key Escape
+
+            """ + Select("unit Mothership") + """
+            echo --escaped
+            show "UI Root/UnitGUI/InputName"
+
+            """ + Select("unit Carrier") + """
+            click "UI Root/UnitGUI/btnHangar"
+            click "UI Root/SubMenu/btn_DefTarget"
             aim "unit Factory"
             key Mouse0
             mouse 512 700
@@ -399,6 +408,8 @@ public class EconomyTests
         Assert.Contains("\n  unit Defender [", Regex.Match(output, @"--recalled\nunit Carrier \[.*\]\n((  .*\n)*)").Value);
         Assert.Contains("[tip \"Interceptor is under attack!\"]", output);
         Assert.Contains("[tip \"Carrier has too little Stemmater to service its ships.\"]", output);
+        // Escape ends choosing a defence target: a click selects a unit again
+        Assert.Contains("\"Mothership\"", output.Substring(output.IndexOf("--escaped"), 80));
     }
 
     [Fact]

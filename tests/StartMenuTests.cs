@@ -100,6 +100,12 @@ public class StartMenuTests
         Assert.True(output.IndexOf("LabCombo \"Z\"") is >= 0 and var read && reset > read, output);
         // the reset is saved: the next start reads the default again
         Assert.Contains("LabCombo \"Shift\"", host.Run("wait 1\nshow " + row + "\n"));
+        // a binding saved with neither key nor modifier shows as an empty combination
+        string file = Path.Combine(host.Env["UNITY_DATAPATH"], "KeyCombinations.xml");
+        File.WriteAllText(file, File.ReadAllText(file).Replace("ModShift=\"true\" ModAlt=\"false\" Key=\"None\"", "ModShift=\"false\" ModAlt=\"false\" Key=\"None\""));
+        output = host.Run("wait 1\nshow " + row + "\n");
+        Assert.Contains("LabCombo \"\"", output);
+        Assert.DoesNotContain("rror", output);
     }
 
     [Fact]

@@ -22,8 +22,8 @@ public class Btn_SubMenu_Hangar : MonoBehaviour {
 
     void Update()
     {
-        if (LevelEngine.EscLevelReached(localEscLevel) || activeModule == null)
-            waitForNewDefTarget = false;
+        if (waitForNewDefTarget && (LevelEngine.EscLevelReached(localEscLevel) || activeModule == null))
+            StopSelectDefT();
 
         if (waitForNewDefTarget && KeyCombinationsHandler.Check("SelectTarget", KeyCombination.WhenEvent.OnPress))
         {
@@ -170,6 +170,13 @@ public class Btn_SubMenu_Hangar : MonoBehaviour {
                     caNewSlotHand.GetComponent<ToolTip>().Text = "UUI-SM-HCaUSTT|" + caNewSlotHand.activeCaUnitUnit.unitName;
                     subMenuGUI.ReplaceWithLastAddedButton(i);
                 }
+            }
+            else if (subMenuGUI.GetButton(i).GetComponent<Btn_CaUnitSlotHandler>() != null)
+            {
+                GameObject btn = subMenuGUI.AddButton("btn_CaUSlotEmpty" + i, "btn_EmptyFrame", false);
+                btn.GetComponent<ToolTip>().Text = "UUI-SM-HCaUSETT";
+                UnitGUI.MakeMarker(btn);
+                subMenuGUI.ReplaceWithLastAddedButton(i);
             }
         }
         btnDefTarget.SetActive(activeModule.HasDefenders());

@@ -110,6 +110,7 @@ public class UnitGUI : MonoBehaviour {
 				// ESC Levels: Deselect Active Unit
 				if(LevelEngine.EscLevelReached(localEscLevel)){
 					deselectUnit();
+					return;
 				}
 				// Check if unit named in Input has changed and set it as value if not focused by user
 				if(uiInputUnitNameHasFocus && !GUILableUnitName.isSelected){

@@ -23,6 +23,8 @@ public class Btn_AttackTarget : MonoBehaviour
 
     public void SetActiveUnit(Unit newActiveUnitUnit)
     {
+        if (waitForTarget)
+            StopItf();
         if (!newActiveUnitUnit)
         {
             activeUnitUnit = null;
@@ -58,7 +60,7 @@ public class Btn_AttackTarget : MonoBehaviour
         }
         else
         {
-            if (LevelEngine.EscLevelReached(localEscLevel)){ StopItf(); } // also done in base
+            if (LevelEngine.EscLevelReached(localEscLevel)){ StopItf(); return; } // also done in base
             if (KeyCombinationsHandler.Check("SelectTarget", KeyCombination.WhenEvent.OnPress))
             {
                 LevelEngine.IgnoreInputs();// also done in base

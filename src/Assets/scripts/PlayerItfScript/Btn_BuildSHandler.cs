@@ -79,6 +79,9 @@ public class Btn_BuildSHandler : MonoBehaviour
                         {
                             if (actualPhantom.gameObject.activeSelf) { actualPhantom.gameObject.SetActive(false); }
                         }
+                    } else
+                    {
+                        if (actualPhantom.gameObject.activeSelf) { actualPhantom.gameObject.SetActive(false); }
                     }
                 } else
                 {

@@ -97,6 +97,7 @@ public class GroupGUI : MonoBehaviour {
 				unitBtns.Add( go );
 			}else{
 				activeGroup.RemoveAt( i );
+				i--;
 			}
 		}
 		gameObject.SetActive( true );

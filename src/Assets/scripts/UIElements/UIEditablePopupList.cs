@@ -50,7 +50,7 @@ public class UIEditablePopupList : MonoBehaviour
                 }
                 else
                 {
-                    PlayerPrefs.SetString(playerPrefsKey_List, PlayerPrefs.GetString(playerPrefsKey_List) + "|" + text);
+                    PlayerPrefs.SetString(playerPrefsKey_List, prefListBuild + "|" + text);
                 }
 
                 PlayerPrefs.Save();

@@ -25,6 +25,7 @@ public class UIIsXActiveToOwnCollider : MonoBehaviour
 
     void Update()
     {
+        if (subject == null || collider == null) { return; }
         if (subject.activeSelf != collider.enabled)
         {
             collider.enabled = subject.activeSelf;

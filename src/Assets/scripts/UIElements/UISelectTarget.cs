@@ -68,6 +68,7 @@ public class UISelectTarget : MonoBehaviour
         if (LevelEngine.EscLevelReached(localEscLevel) == true)
         {
             Stop();
+            return;
         }
 
         // test if Input is hooked the LevelEngine or the Input class.

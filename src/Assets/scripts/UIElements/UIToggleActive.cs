@@ -20,7 +20,7 @@ public class ToggleActive : MonoBehaviour
 
     private void Start()
     {
-        UpdateStatus();
+        if (transform.GetComponent<UIToggle>() != null) { UpdateStatus(); }
     }
 
     private void Update()

@@ -28,7 +28,7 @@ public class Btn_CargoTransfer : MonoBehaviour {
 		if (waitingForTarget) {
 			
 			// esc
-			if (LevelEngine.EscLevelReached(localEscLevel)) {  StopCargoTrItf();  }
+			if (LevelEngine.EscLevelReached(localEscLevel)) {  StopCargoTrItf();  return;  }
 			
 			// target selection
 			if (KeyCombinationsHandler.Check("SelectTarget", KeyCombination.WhenEvent.OnPress)

@@ -21,6 +21,7 @@ public class Btn_GrpAttack : MonoBehaviour {
 		
 		// not in in uninteruptable interface update mode
 		if ( ! waitForTarget) {
+			if (groupGUI.ActiveGroup == null) {  return;  }
 			
 			// full attack
 			if (KeyCombinationsHandler.Check("UnitIAttack", KeyCombination.WhenEvent.OnPress)) {

@@ -37,7 +37,7 @@ public class Btn_SubMenu_BuildM : MonoBehaviour {
 		if (isPressed) {
 			LevelEngine.IgnoreInputs();
 			activeUnit = rootUIPanel.GetComponent<UnitGUI>().getActiveUnit();
-			activeUnitUnit = activeUnit.GetComponent<Unit>();
+			activeUnitUnit = activeUnit ? activeUnit.GetComponent<Unit>() : null;
 			
 			// open menu
 			if (activeUnit) {
@@ -119,7 +119,6 @@ public class Btn_SubMenu_BuildM : MonoBehaviour {
 					subjectMSlotUIPL = subMenuGUI.AddPopupList("PopupL_Moduleslots", new Vector2(185, -85), new List<string>(), string.Empty);
 					subjectMSlotUIPL.GetComponent<ToolTip>().Text = "UUI-SM-BMsmsTT";
 					EventDelegate.Add(subjectMSlotUIPL.GetComponent<UIPopupList>().onChange, new EventDelegate.Callback(UpdateTargetMSlot));
-					UpdateTargetUnit();	// initialize
 					
 					// create button upgrade module on selected unit
 					subjectMSlotUpgradeBtn = subMenuGUI.AddButton("btn_upgradeAUSM", "btn_Upgrade20", false);
@@ -132,6 +131,7 @@ public class Btn_SubMenu_BuildM : MonoBehaviour {
 					cmpSubjMSlotUpgradBtn.submenu = this;
 					cmpSubjMSlotUpgradBtn.phantomPrefab = phantomPrefab;
 					subjectMSlotUpgradeBtn.SetActive(false);
+					UpdateTargetUnit();	// initialize
 				}
 			}
 			

@@ -143,12 +143,10 @@ public class KeyCombination {
 			this.ctrl = (element.GetAttribute("ModCtrl") == "true") ? true : false;
 			this.shift = (element.GetAttribute("ModShift") == "true") ? true : false;
 			this.alt = (element.GetAttribute("ModAlt") == "true") ? true : false;
-			this.keyCode = (KeyCode)System.Enum.Parse(typeof(KeyCode), element.GetAttribute("Key"));
-			if (!System.Enum.IsDefined(typeof(KeyCode), this.keyCode)) {
+			if (!System.Enum.TryParse(element.GetAttribute("Key"), out this.keyCode) || !System.Enum.IsDefined(typeof(KeyCode), this.keyCode)) {
 				this.keyCode = KeyCode.None;
 			}
-			this.defaultWhenEvent = (WhenEvent)System.Enum.Parse(typeof(WhenEvent), element.GetAttribute("DefaultWhenEvent"));
-			if (!System.Enum.IsDefined(typeof(WhenEvent), this.defaultWhenEvent)) {
+			if (!System.Enum.TryParse(element.GetAttribute("DefaultWhenEvent"), out this.defaultWhenEvent) || !System.Enum.IsDefined(typeof(WhenEvent), this.defaultWhenEvent)) {
 				this.defaultWhenEvent = WhenEvent.OnRelease;
 			}
 		}
@@ -185,6 +183,6 @@ public class KeyCombination {
 		if (shift) combinationStr += "+Shift";
 		if (alt) combinationStr += "+Alt";
 		if (keyCode != KeyCode.None) combinationStr += "+" + keyCode.ToString();
-		return combinationStr.Substring(1);
+		return (combinationStr.Length > 0) ? combinationStr.Substring(1) : combinationStr;
 	}
 }

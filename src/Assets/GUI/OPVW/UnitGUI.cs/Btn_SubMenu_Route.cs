@@ -157,9 +157,9 @@ public class Btn_SubMenu_Route : MonoBehaviour {
 	}
 
 	private void ReDrawRouteItems(){
+		subMenuGUI.ClearButtons();
+		btnCopy = null;
 		if(activeUnitUnit.GetRouteItemCount() > 0){
-			subMenuGUI.ClearButtons();
-			btnCopy = null;
 			int lastBlockID = -1;
 			int blockIndex = 1;
 			// draw
@@ -240,15 +240,15 @@ public class Btn_SubMenu_Route : MonoBehaviour {
 			subMenuGUI.PositionElement(btnSort2UnitLoc.gameObject, new Vector2(185, -84));
 			btnSort2UnitLoc.gameObject.GetComponent<ToolTip>().Text = "UUI-SM-RSULoTT";
 			EventDelegate.Add(btnSort2UnitLoc.onClick, this.OnRouteSByULoc);
-			
-			if(btnCopy == null){
-				btnCopy = subMenuGUI.AddButton("btn_RouteCopy", "btn_RouteCopy", false);
-				subMenuGUI.PositionElement(btnCopy, new Vector2(225, -84));
-				btnCopy.GetComponent<ToolTip>().Text = "UUI-SM-RCopyTT";
-				UISelectTarget usT = btnCopy.AddComponent<UISelectTarget>();
-				usT.Init(UISelectTarget.ValidTarget.ownUnit, this.gameObject, "OnRCopyTargetSelected");
-				}
 		}//if(activeUnitUnit.GetRouteItemCount() > 0){
+			
+		if(btnCopy == null){
+			btnCopy = subMenuGUI.AddButton("btn_RouteCopy", "btn_RouteCopy", false);
+			subMenuGUI.PositionElement(btnCopy, new Vector2(225, -84));
+			btnCopy.GetComponent<ToolTip>().Text = "UUI-SM-RCopyTT";
+			UISelectTarget usT = btnCopy.AddComponent<UISelectTarget>();
+			usT.Init(UISelectTarget.ValidTarget.ownUnit, this.gameObject, "OnRCopyTargetSelected");
+			}
 	}//ReDrawRouteItems()
 
 	private void AddMovePoint(ref int stepIndex, Vector3 position, LineRenderer pathR, ref Vector3 endPosition){

@@ -33,14 +33,17 @@ public class MusicHandler : MonoBehaviour {
 	void Start () {
 		if (audioSource == null) {
 			Destroy(this);
+			return;
 		}
 
 		if (inGameMusic.Length == 0) {
 			Destroy(this);
+			return;
 		}
 
 		if (inFightMusic.Length == 0) {
 			Destroy(this);
+			return;
 		}
 
 		if (instance == null) {
@@ -65,6 +68,7 @@ public class MusicHandler : MonoBehaviour {
 					audioSource.clip = inFightMusic[Random.Range(0, inFightMusic.Length)];
 				} else {
 					musikStatus = MusicStatus.normal;
+					audioSource.clip = inGameMusic[Random.Range(0, inGameMusic.Length)];
 				}
 			}
 			audioSource.Play();
@@ -84,7 +88,7 @@ public class MusicHandler : MonoBehaviour {
 					}
 				}
 			}
-		} else {
+		} else if (musikStatus == MusicStatus.toNormal || musikStatus == MusicStatus.toFight) {
 			audioSource.Stop();
 			if (musikStatus == MusicStatus.toNormal) {
 				musikStatus = MusicStatus.normal;
