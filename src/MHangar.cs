@@ -262,6 +262,8 @@ public class MHangar : Module
 						caUnits[freeSlot].CaStatus = CaUnit.Status.Docked;
 						
 						
+						if(repeatBuild && buildQueue.size == 1)//the last unit of the queue adds itself again
+							buildQueue.Add(buildQueue[0]);
 						buildQueue.RemoveAt(0);
 					}
 					else

@@ -66,6 +66,7 @@ public class MMining : Module
 					//disable the miningmodule if the asteroid has no recource/mass left
 					timeToMine = 0;
 					SetParticleSystem(false);
+					return;
 				}
 					
 				//try to seperate amount of available free space from mass	

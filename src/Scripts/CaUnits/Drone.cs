@@ -203,7 +203,7 @@ public class Drone : GamePiece{
 				float angle = Quaternion.Angle( target.DroneSlot.rotation, transform.rotation);
 				if(angle > 0.2f)
 					transform.rotation = Quaternion.RotateTowards(transform.rotation, target.DroneSlot.rotation, 60 *Time.deltaTime);
-				else if(angle > 0.2f)
+				else if(angle > 0f)
 					transform.rotation = target.DroneSlot.rotation;
 			}else{
 				status = Status.processingTask;

@@ -48,6 +48,8 @@ public class RouteItem
 	public RouteItem(RouteItem routeItem) {
 		routeItemType = routeItem.routeItemType;
 		target = routeItem.target;
+		delay = routeItem.delay;
+		module = routeItem.module;
 		options = routeItem.options;
 		blockID = routeItem.blockID;
 	}

@@ -60,8 +60,7 @@ public class MBuildStations : Module
 			Asteroid asteroid = FindBuildingsideAsteroidNear(position);
 			if(asteroid == null)
 				return false;
-			OrderPlatformTemplateAtAsteroid(unitTemplate, asteroid, position);
-			return true;
+			return OrderPlatformTemplateAtAsteroid(unitTemplate, asteroid, position);
 
 		case UnitTemplate.PositioningRules.nebula:
 			//bring the waypoint in the nebula

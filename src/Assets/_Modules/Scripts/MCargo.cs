@@ -107,7 +107,7 @@ public class MCargo : Module
 		public int TransferCheck(int val, int capacityPerBox)
 		{
 			if(type == CargoType.empty && val > 0)
-				return Mathf.Clamp(val - capacityPerBox, 0, capacityPerBox);
+				return Mathf.Max(val - capacityPerBox, 0);
 
 			int rest = 0;
 			if(amount + val > capacityPerBox)
@@ -230,14 +230,20 @@ public class MCargo : Module
 	//Same as transfer, except it will not change the goods.
 	public CargoBox[] TransferCheck(CargoBox[] goods)
 	{
+		//copy of the cargo boxes, so that an empty box taken by one good is not offered to the next
+		CargoBox[] boxes = GetGoodsCopy(cargoBoxes);
 		//go sequentiel over all requested goods..
 		foreach(CargoBox currentCargoAmount in goods)
 		//go sequentiel over all cargo boxes
-			foreach(CargoBox currentCargoBox in cargoBoxes)
+			foreach(CargoBox currentCargoBox in boxes)
 				//test if the current good is already in this cargobox
 				if(currentCargoBox.type == currentCargoAmount.type || currentCargoBox.type == CargoType.empty)
+				{
+					if(currentCargoBox.type == CargoType.empty && currentCargoAmount.Amount > 0)
+						currentCargoBox.type = currentCargoAmount.type;
 					//transfer goodsbox into this cargo. The remainder is then written back into the array.
 					currentCargoAmount.Amount = currentCargoBox.TransferCheck(currentCargoAmount.Amount, capacityPerBox);
+				}
 		return goods;
 	}
 

@@ -1200,8 +1200,8 @@ public class Unit : GamePiece {
 	}
 	public BuildCondition[] refreshBuildConditionsMeet()
 	{
-		BuildCondition[] newConditions = new BuildCondition[modules.Length];
-		for(uint i = 0; i < modules.Length; i++)
+		BuildCondition[] newConditions = new BuildCondition[modules != null ? modules.Length : 0];
+		for(uint i = 0; i < newConditions.Length; i++)
 		{
 			newConditions[i] = new BuildCondition();
 			if(modules[i] != null)
@@ -1974,7 +1974,7 @@ public class Unit : GamePiece {
 		if(isDisabled)
 		{
 			addRoutetargetNext(current);
-			Invoke ("handleRoutePosition", routePositionWaitTime);
+			Invoke ("handleNextRoutePosition", routePositionWaitTime);
 			return false;
 		}
 
@@ -2235,7 +2235,7 @@ public class Unit : GamePiece {
 		}
 		routeWaitingSince = Time.time;
 		routePointWaitingUntil = routeWaitingSince+delay;
-		if(routeTargets[0].BlockID != 0)
+		if(routeTargets.Count > 0 && routeTargets[0].BlockID != 0)
 		{
 			if(routeLastBlockID != routeTargets[0].BlockID)
 			{

@@ -60,7 +60,7 @@ public class MShield : Module
 	{
 		get{ return this.activated; }
 		set{
-			if(NetworkMaster.LocalPlayer.IsHandledByLocalClient() && this.activated != value)
+			if(this.Owner.IsHandledByLocalClient() && this.activated != value)
 			{
 				this.activated = value;
 				this.networkView.RPC("SyncActivated", RPCMode.Others, value);
@@ -71,7 +71,7 @@ public class MShield : Module
 	[RPC]
 	private void SyncActivated(bool status)
 	{
-		if(NetworkMaster.LocalPlayer.IsHandledByLocalClient()){ return; }
+		if(this.Owner.IsHandledByLocalClient()){ return; }
 		this.activated = status;
 	}
 
@@ -109,6 +109,10 @@ public class MShield : Module
 			if(this.Activated)
 			{
 				this.Activated = false;
+			}
+			if(this.shield.ShieldAlpha > 0)
+			{
+				this.shield.ShieldAlpha = 0;	// a disabled unit's shield breaks down at once
 			}
 		}
 		else

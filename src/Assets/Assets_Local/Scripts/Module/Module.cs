@@ -245,7 +245,7 @@ public class Module : MonoBehaviour {
 		bool isbuildable = true;
 		for(int i = 0; i < this.buildConditions.Length && isbuildable; i++)
 		{
-			bool condIsMeet = false;
+			bool condIsMeet = this.buildConditions[i] == null;
 			for(int j = 0; j < buildConditionsMeet.Length && !condIsMeet; j++)
 			{
 				if(this.buildConditions[i].isMeetBy(buildConditionsMeet[j]))

@@ -257,7 +257,7 @@ public class Weapon : MonoBehaviour
 			if(timeToFire <= Time.time){
 				if(ammunition > 0){
 					if( parentUnit.IsDisabled ){
-						timeToFire += 2.0f;
+						timeToFire = Time.time + 2.0f;
 						return;
 					}
 					if(!SetTarget(target.transform)){
@@ -325,8 +325,8 @@ public class Weapon : MonoBehaviour
 
 	public bool Fire(Transform t)
 	{
-		if(target == null || target.transform != t)
-			SetTarget( t );
+		if((target == null || target.transform != t) && !SetTarget( t ))
+			return false;
 		bool ret = Fire();
 		target = null;
 		return ret;

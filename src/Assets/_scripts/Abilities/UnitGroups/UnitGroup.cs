@@ -65,6 +65,7 @@ public class UnitGroup
 
 		members = new BetterList<GameObject>();
 		membersUnits = new BetterList<Unit>();
+		minUnitSpeed = 500;
 		for(int i = 0; i < startMembers.Length; ++i)
 		{
 			if(startMembers[i] != null)
@@ -259,7 +260,7 @@ public class UnitGroup
 			if((g[i] != null) && IndexOf(g[i]) == -1)
 			{
 				if(members.size >= maxGroupsize)
-					return;
+					break;
 				hadMembers = true;
 				g.GetMUnit(i).Group = this;
 				members.Add(g[i]);

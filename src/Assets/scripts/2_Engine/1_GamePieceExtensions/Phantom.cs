@@ -49,16 +49,14 @@ public class Phantom : GamePiece {
     }
 
     private void SetHirachieMatsTo(Transform t, Material newMat) {
-	// avoid crushes for non existing renderers ( Parents of META-MODULES for example 
-	if (t.renderer == null) {
-	    return;
-	}
-
-	Material[] newMats = new Material[t.renderer.sharedMaterials.Length];
-	for (int i = 0; i < t.renderer.sharedMaterials.Length; i++)
-	    newMats[i] = newMat;
+	// avoid crushes for non existing renderers ( Parents of META-MODULES for example ), their children still get the material
+	if (t.renderer != null) {
+	    Material[] newMats = new Material[t.renderer.sharedMaterials.Length];
+	    for (int i = 0; i < t.renderer.sharedMaterials.Length; i++)
+		newMats[i] = newMat;
 	    
-	t.renderer.sharedMaterials = newMats;
+	    t.renderer.sharedMaterials = newMats;
+	}
 
 	foreach (Transform child in t) {
 	    SetHirachieMatsTo(child, newMat);

@@ -257,11 +257,11 @@ public class Projectile : MonoBehaviour {
 				
 				if (tS.Owner.IsHandledByLocalClient()) {
 					tS.ReceiveDmg(damage, shieldPenetration);
+				}
 					
-					if (Owner.IsHandledByLocalClient()) {
-						Network.RemoveRPCs(networkView.viewID);
-						Network.Destroy(networkView.viewID);
-					}
+				if (Owner.IsHandledByLocalClient()) {
+					Network.RemoveRPCs(networkView.viewID);
+					Network.Destroy(networkView.viewID);
 				}
 			}
 		} else if (other.tag == "Unit" || other.tag == "CaUnit") { //hit target explicitly

@@ -294,6 +294,7 @@ public class Asteroid : GamePiece {
 
 	public void returnMass(int amount){
 		unminiedMass+=amount;
+		networkView.RPC ("SyncMass",RPCMode.OthersBuffered,unminiedMass);
 	}
 	#endregion
 
