@@ -47,11 +47,22 @@ public class AttachedScriptTests
             set Ship TestInertMovement targetPosition Target
             wait 2
             show Ship
+            wait 15
+            show Ship
+            set Target Transform position 0,0,558
+            wait 20
+            show Ship
+            wait 20
+            show Ship
             wait 10
             show Ship
             """);
         Assert.Contains("Ship [at (0.0, 0.0, 3.9) turn (-0, 0, 0) speed 3.9, targetPosition Target, targetOrientation (0.0, 0.0, 1.0), mvtStatus Accelerate]", output);
         Assert.Contains("Ship [at (0.0, 0.0, 58.2) turn (-0, 0, 0) speed 0.0, targetPosition Target, targetOrientation (0.0, 0.0, 1.0), mvtStatus HoldPosition]", output);
+        // a far target: it cruises at full speed turned round, brakes and stops
+        Assert.Contains("turn (-0, 180, 0) speed 15.0, targetPosition Target, targetOrientation (0.0, 0.0, 1.0), mvtStatus Move]", output);
+        Assert.Contains("Ship [at (0.0, 0.0, 555.1) turn (-0, 180, 0) speed 1.4, targetPosition Target, targetOrientation (0.0, 0.0, 1.0), mvtStatus Stopping]", output);
+        Assert.Contains("Ship [at (0.0, 0.0, 556.2) turn (-0, 0, 0) speed 0.0, targetPosition Target, targetOrientation (0.0, 0.0, 1.0), mvtStatus HoldPosition]", output);
     }
 
     [Fact]

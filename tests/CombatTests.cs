@@ -194,6 +194,15 @@ public class CombatTests
             frames 2
             echo --sorted
             show "UI Root/SubMenu"
+            toggle "UI Root/SubMenu/CheckBox_isRunning"
+            set "unit Fighter2" Unit isDisabled true
+            toggle "UI Root/SubMenu/CheckBox_isRunning"
+            wait 2
+            echo --disabled
+            show "UI Root/SubMenu"
+            wait 3
+            echo --still
+            show "UI Root/SubMenu"
             """);
         string copied = Part(output, "copied");
         Assert.Contains("CheckBox_isRepeating [x]", copied);
@@ -204,6 +213,8 @@ public class CombatTests
         Assert.Equal(new Vector(-200, 0, -45), at[0]);
         Assert.NotEqual(at[0], at[1]);
         Assert.Contains("RouteI3", Part(output, "sorted"));
+        // a disabled unit's route waits without filling with copies of its item
+        Assert.Equal(Regex.Matches(Part(output, "disabled"), "RouteI").Count, Regex.Matches(Part(output, "still"), "RouteI").Count);
     }
 
     [Fact]
@@ -333,6 +344,11 @@ public class CombatTests
             echo --on
             show "UI Root/UnitGUI"
             show "unit Gunship"
+            set "unit Gunship" Unit isDisabled true
+            frames 2
+            echo --disabled
+            show "unit Gunship"
+            set "unit Gunship" Unit isDisabled false
             set "unit Fighter" Transform position -140,0,40
             wait 20
             echo --hit
@@ -351,6 +367,8 @@ public class CombatTests
         float Shield(string part) => F(Regex.Match(part, @"ShieldPart \[shield ([0-9.]+)\]").Groups[1].Value);
         float Energy(string part) => F(Regex.Match(part, @"BarEnergy \[slider ([0-9.]+)\]").Groups[1].Value);
         Assert.Contains("btnShield [tip \"Shield\"]\n    BG [sprite btn_Shield]", output);
+        Assert.Contains("ShieldPart", Part(output, "on"));
+        Assert.DoesNotContain("ShieldPart", Part(output, "disabled"));     // a disabled unit's shield breaks down
         string hit = Part(output, "hit");
         Assert.Contains("BarHealth [slider 1.00]", hit);                 // the shield took the hits
         Assert.True(Shield(hit) < 0.95f);                                // and is weaker

@@ -85,7 +85,8 @@ public class TestInertMovement : MonoBehaviour {
 			case MvtStatus.Move:
 				renderer.material.color = Color.green;
 
-				if(RotateTowarts(toTarget, true) > 1.5f) {
+				RotateTowarts(toTarget, true);
+				if(Vector3.Angle(rigidbody.velocity, toTarget) > 1.5f) {
 					mvtStatus = MvtStatus.Launch;
 					break;
 				}
@@ -96,7 +97,7 @@ public class TestInertMovement : MonoBehaviour {
 			case MvtStatus.Stopping:
 				renderer.material.color = Color.red;
 				float dotThrust = RotateTowarts(toTarget, true);
-				if(distance > posLimitManoeuvre) {
+				if(distance > posLimitManoeuvre && Vector3.Dot(rigidbody.velocity, toTarget) <= 0) {
 					mvtStatus = MvtStatus.Launch;
 				} else if(distance < posLimitSet) {
 					rigidbody.velocity = Vector3.zero;
