@@ -413,6 +413,23 @@ public class EconomyTests
     }
 
     [Fact]
+    public void E8_AHangarSetToRepeatBuildsItsLastQueuedShipAgain()
+    {
+        string output = Run(ShipAndFactory("Carrier") + Select("unit Mothership") + MassToFactory + Select("unit Carrier") + """
+            set "unit Carrier/Hangar_L(Clone)" MHangar repeatBuild true
+            click "UI Root/UnitGUI/btnHangar"
+            click "UI Root/SubMenu/btn_buildCaUInterceptor"
+
+            """ + MassFromFactory + """
+            wait 20
+            show "unit Carrier"
+            """);
+        // an interceptor in each slot, both paid from the carrier's 250 Mass
+        Assert.Equal(2, Regex.Matches(output, "\n  unit Interceptor \\[").Count);
+        Assert.EndsWith("cargo Mass 10]", Unit(output, "Carrier"));
+    }
+
+    [Fact]
     public void E9_SupplyDronesFillHealthEnergyAmmunitionAndFuelOnRequestAndThePaymentIsTaken()
     {
         string output = Run(ShipAndFactory("Supply") + MassToFactory + Select("unit Supply") + MassFromFactory + """
