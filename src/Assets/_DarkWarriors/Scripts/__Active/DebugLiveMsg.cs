@@ -12,7 +12,7 @@ public class DebugLiveMsg : MonoBehaviour {
 	
 	// Use this for initialization
 	void Start () {
-		if(label==null) Object.Destroy(this);
+		if(label==null) { Object.Destroy(this); return; }
 		if(instance==null) instance = this;
 	}
 	
