@@ -390,7 +390,6 @@ public class EconomyTests
             set "unit Carrier/unit Interceptor/Laser(Clone)" Weapon ammunition 9
             wait 30
             show "UI Root/SysMessages"
-            show "unit Carrier"
             """);
         // queued without material, the interceptor waits for it
         Assert.Contains("[tip \"Carrier lacks material to build:     120 Mass\"]", output);
