@@ -508,7 +508,7 @@ public class Unit : GamePiece {
 					}
 					if (modules[i].getAbility() == Module.Abilitys.weapon)
 					{
-						 moduleWeapons.Add(((Component)modules[i]).gameObject.GetComponent<Weapon>());
+						 moduleWeapons.Add(modules[i].gameObject.GetComponent<Weapon>());
 						float tmpD = moduleWeapons[moduleWeapons.Count-1].Range;
 						if(minAttackD < tmpD)
 							minAttackD = tmpD;
@@ -2312,7 +2312,7 @@ public class Unit : GamePiece {
 
 	public RouteItem getNextRouteTarget()
 	{
-		return ((RouteItem)routeTargets[0]);
+		return routeTargets[0];
 	}
 	
 	public RouteItem[] getRouteTargets()
