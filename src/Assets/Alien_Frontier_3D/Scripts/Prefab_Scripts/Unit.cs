@@ -570,9 +570,9 @@ public class Unit : GamePiece {
 	[RPC]
 	public void UpdateModuleslot(NetworkViewID buildingUnitNetViewId, string modulePrefabName, int targetSlotIndex)
 	{
-		NetworkView targetUnitNetView = NetworkView.Find(buildingUnitNetViewId);
-		Unit me = targetUnitNetView.GetComponent<Unit>();
-		Module[] buildModules = me.getModulesWithAbility(Module.Abilitys.buildModules);
+		NetworkView buildingUnitNetView = NetworkView.Find(buildingUnitNetViewId);
+		Unit buildingUnit = buildingUnitNetView.GetComponent<Unit>();
+		Module[] buildModules = buildingUnit.getModulesWithAbility(Module.Abilitys.buildModules);
 		GameObject modulePrefab = null;
 		if(buildModules != null)
 		{
