@@ -168,15 +168,15 @@ public class UnitTemplate : MonoBehaviour
 		BuildCondition unitBuildCondition = unitPrefab.GetComponent<Unit>().GetBuildCondition();
 		if(unitBuildCondition.ability != Module.Abilitys.none)
 		{
-			bool flag = false;
-			for(int i = 0 ; i < buildConditionsMeet.Length && !flag; i++)
+			bool unitConditionMet = false;
+			for(int i = 0 ; i < buildConditionsMeet.Length && !unitConditionMet; i++)
 			{
 				if(unitBuildCondition.isMeetBy(buildConditionsMeet[i]))
 				{
-					flag = true;
+					unitConditionMet = true;
 				}
 			}
-			isBuildable &= flag;
+			isBuildable &= unitConditionMet;
 		}
 		
 		// Modules
