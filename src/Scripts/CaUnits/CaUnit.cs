@@ -218,15 +218,15 @@ public class CaUnit : Unit {
 					break;
 					
 				case AttackPattern.Defence:
-					Vector3 azquothRotation = carrier.DefTarget.rotation * actualAttackPathOffset;
-					Vector3 targetPosition = carrier.DefTarget.position + azquothRotation - transform.position;
+					Vector3 rotatedOffset = carrier.DefTarget.rotation * actualAttackPathOffset;
+					Vector3 targetPosition = carrier.DefTarget.position + rotatedOffset - transform.position;
 					
 					if(targetPosition.sqrMagnitude > 2*2){
 						if(GetEngineStatus() == false){
 							SetEngineStatus(true);
 							DefenceActive(false);
 						}
-						float dist = RotateTowards(carrier.DefTarget.position + azquothRotation, Vector3.forward);
+						float dist = RotateTowards(carrier.DefTarget.position + rotatedOffset, Vector3.forward);
 						if(dist < 20)
 							transform.Translate( Vector3.forward * (MaxSpeed * Time.deltaTime));
 					}else{
