@@ -81,12 +81,12 @@ public class MRepair : DroneModule
 			}
 			else
 			{//Not enough mass
-				int requiredMass = parentUnit.GetAmmountOf(processMaterial);
+				int remainingMass = parentUnit.GetAmmountOf(processMaterial);
 				
-				float massToMaxHealth = requiredMass/health2Mass;//means 'the maximum that can be repaired with this'
+				float massToMaxHealth = remainingMass/health2Mass;//means 'the maximum that can be repaired with this'
 				processingTimeFactor += processingTime*(massToMaxHealth/d.Target.MaxHealth);
 				
-				parentUnit.CargoTransfer(MCargo.GoodsOf(processMaterial,-requiredMass));
+				parentUnit.CargoTransfer(MCargo.GoodsOf(processMaterial,-remainingMass));
 				
 				d.Target.ActualHealth += massToMaxHealth;
 					d.Target.networkView.RPC ("SyncDmg", RPCMode.OthersBuffered, d.Target.ActualHealth);//send this value to all other dps
