@@ -110,7 +110,7 @@ public class MBuildUnits : Module
 
 		//Create the route and order the building
 		ParentUnit.addRoutetarget(new RouteItem(RouteItem.RouteItemType.buildUnit,
-		                                        ((Component)unitTemplate).gameObject,
+		                                        unitTemplate.gameObject,
 		                                        unitTemplate.GetCombinedBuildTime(),
 		                                        this));
 		ParentUnit.startRoute();
