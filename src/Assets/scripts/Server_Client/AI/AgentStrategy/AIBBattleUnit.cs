@@ -65,11 +65,11 @@ public class AIBBattleUnit : AIBehaviour {
 	public override void OnUnderAttack() {
 	}
 	
-	private void FindGroupToAttack(Transform targetNVID) {		
-		if(targetNVID == null)
+	private void FindGroupToAttack(Transform target) {		
+		if(target == null)
 			return;
 
-		AIBBattleUnit[] group = FindAllIdle(SubjectUnit.Owner, targetNVID.position, 400);
+		AIBBattleUnit[] group = FindAllIdle(SubjectUnit.Owner, target.position, 400);
 		if(group.Length >= SubjectUnit.Owner.aiPlayer.ActualTier.minWaveSize) {
 			AIBScout scout = AIBScout.FindOneNear(SubjectUnit.Owner, group[0].transform.position, 2500);
 			if(scout != null || SubjectUnit.Owner.aiPlayer.lastHelpRequested is AIBScout) {
@@ -77,7 +77,7 @@ public class AIBBattleUnit : AIBehaviour {
 					scout.FollowGroup(group);
 
 				for (int index=0; index < group.Length; index++) {
-					group[index].SubjectUnit.SetTarget(targetNVID.networkView.viewID);
+					group[index].SubjectUnit.SetTarget(target.networkView.viewID);
 				}
 			}
 			else {
