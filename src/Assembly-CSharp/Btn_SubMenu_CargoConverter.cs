@@ -80,7 +80,7 @@ public class Btn_SubMenu_CargoConverter : MonoBehaviour {
 
             lab_ProdMode                    = subMenuGUI.AddLableTo(btnChange.gameObject, "lab_ProdMode", Vector2.zero, string.Empty).GetComponent<UILabel>();
             lab_ProdMode.pivot              = UIWidget.Pivot.Top;
-            lab_ProdMode.transform.localPosition = (Vector2)new Vector2(0,17);
+            lab_ProdMode.transform.localPosition = new Vector2(0,17);
 
             btnChange.gameObject.AddComponent<ToolTip>().Text = "UUI-SM-CCModeTT";
 
