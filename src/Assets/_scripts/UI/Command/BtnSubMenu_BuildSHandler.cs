@@ -65,7 +65,7 @@ public class BtnSubMenu_BuildSHandler : MonoBehaviour
 				if(buildable == false)
 				{
 					// Setup child BG collider for registering mouse over events for the tooltip displaying missing build conditions
-					GameObject childBG = ((Transform) btnBuildS.transform.Find("BG")).gameObject;
+					GameObject childBG = btnBuildS.transform.Find("BG").gameObject;
 					BoxCollider bgCollider = (BoxCollider) childBG.AddComponent("BoxCollider");									
 					bgCollider.size = new Vector3(40, 40, 1);
 					
