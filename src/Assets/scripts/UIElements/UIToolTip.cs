@@ -175,8 +175,7 @@ public class ToolTip : MonoBehaviour
     static public string Parse(string text)
     {
         // new line should be less characters
-        string strParsed = text.Replace("[br]", "\n");
-        return strParsed;
+        return text.Replace("[br]", "\n");
     }
 
 
