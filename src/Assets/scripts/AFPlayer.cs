@@ -12,7 +12,7 @@ public class AFPlayer
 	private int id;
 	private NetworkPlayer nwPlayer;
 	private string plColor = "White";
-	private int spawnpoint = (int)-1;
+	private int spawnpoint = -1;
 	private int teamID = 0;
 	public Status status;
 	private Type type = Type.human;
@@ -146,8 +146,8 @@ public class AFPlayer
 		NextId++;
 		playerName = "PlayerName";
 		plColor = "blue";
-		spawnpoint = (int)-1;
-		teamID = (int)0;
+		spawnpoint = -1;
+		teamID = 0;
 		status = Status.lobby;
 		type = Type.human;
 		playerUnits = new List<Unit>();
