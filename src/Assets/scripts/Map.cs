@@ -214,7 +214,7 @@ public class Map : MonoBehaviour {
 				scr.CustomizeFromXmlElement(eA);
 			}
 			
-			XmlParserGameObject.SetGameObjectFromXmlElem(go,(XmlElement)eA);
+			XmlParserGameObject.SetGameObjectFromXmlElem(go,eA);
 			
 			go.networkView.RPC("CustomizePos",RPCMode.OthersBuffered,go.transform.position);
 			go.networkView.RPC("CustomizeInit",RPCMode.OthersBuffered,scr.GetUnminedMass(),scr.GetRotationAnim(),go.transform.localScale.x);
