@@ -33,7 +33,7 @@ public class RenderAsWireframe : MonoBehaviour {
         GL.PushMatrix();
         lineMaterial.SetPass( 0 );
         // Draw lines
-        GL.Begin( (int)GL.LINES );
+        GL.Begin( GL.LINES );
         GL.Color( new Color( 1.0F, 1.0F, 1.0F, 0.5F ) );
         GL.Vertex3( 0, 0, 0 );
         GL.Vertex3( 10, 0, 0 );
