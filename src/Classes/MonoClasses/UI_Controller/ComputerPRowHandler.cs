@@ -21,10 +21,10 @@ public class ComputerPRowHandler : MonoBehaviour {
 	/// find quickly the UIPopupLists
 	/// </summary>
 	void Awake () {
-		uiPLDifficulty = ((UIPopupList)transform.FindChild("PopupList Difficulty").GetComponent<UIPopupList>());
-		uiPLColor = ((UIPopupList)transform.FindChild("PopupList PlayerColor").GetComponent<UIPopupList>());
-		uiPLTeam = ((UIPopupList)transform.FindChild("PopupList PlayerTeam").GetComponent<UIPopupList>());
-		uiPLSpawn = ((UIPopupList)transform.FindChild("PopupList PlayerSpawn").GetComponent<UIPopupList>());
+		uiPLDifficulty = transform.FindChild("PopupList Difficulty").GetComponent<UIPopupList>();
+		uiPLColor = transform.FindChild("PopupList PlayerColor").GetComponent<UIPopupList>();
+		uiPLTeam = transform.FindChild("PopupList PlayerTeam").GetComponent<UIPopupList>();
+		uiPLSpawn = transform.FindChild("PopupList PlayerSpawn").GetComponent<UIPopupList>();
 	}
 	
 	/// <summary>
@@ -42,7 +42,7 @@ public class ComputerPRowHandler : MonoBehaviour {
 	/// </summary>
 	public void OnDifficultyChange () {
 		if(uiPLDifficulty == null){
-			uiPLDifficulty = ((UIPopupList)transform.FindChild("PopupList Difficulty").GetComponent<UIPopupList>());
+			uiPLDifficulty = transform.FindChild("PopupList Difficulty").GetComponent<UIPopupList>();
 		}
 		
 		if(playerSlotNum == 0 ||
@@ -59,7 +59,7 @@ public class ComputerPRowHandler : MonoBehaviour {
 	/// </summary>
 	public void OnColorChange () {
 		if(uiPLColor == null){
-			uiPLColor = ((UIPopupList)transform.FindChild("PopupList PlayerColor").GetComponent<UIPopupList>());
+			uiPLColor = transform.FindChild("PopupList PlayerColor").GetComponent<UIPopupList>();
 		}
 		
 		if(playerSlotNum == 0 ||
@@ -76,7 +76,7 @@ public class ComputerPRowHandler : MonoBehaviour {
 	/// </summary>
 	public void OnSpawnChange () {
 		if(uiPLSpawn == null){
-			uiPLSpawn = ((UIPopupList)transform.FindChild("PopupList PlayerSpawn").GetComponent<UIPopupList>());
+			uiPLSpawn = transform.FindChild("PopupList PlayerSpawn").GetComponent<UIPopupList>();
 		}
 		
 		if(playerSlotNum == 0 ||
@@ -93,7 +93,7 @@ public class ComputerPRowHandler : MonoBehaviour {
 	/// </summary>
 	public void OnTeamChange () {
 		if(uiPLTeam == null){
-			uiPLTeam = ((UIPopupList)transform.FindChild("PopupList PlayerTeam").GetComponent<UIPopupList>());
+			uiPLTeam = transform.FindChild("PopupList PlayerTeam").GetComponent<UIPopupList>();
 		}
 		
 		if(playerSlotNum == 0 ||
