@@ -269,15 +269,15 @@ public class LevelEngine : MonoBehaviour
                     }
                     else //player is pirate
                     {
-                        MCargo.CargoBox[] gama = new MCargo.CargoBox[3];
-                        gama[0] = new MCargo.CargoBox(MCargo.CargoType.ShipParts, 250);
-                        gama[1] = new MCargo.CargoBox(MCargo.CargoType.Stemmater, 6750);
-                        gama[2] = new MCargo.CargoBox(MCargo.CargoType.Chemical, 7000);
+                        MCargo.CargoBox[] pirateCargo = new MCargo.CargoBox[3];
+                        pirateCargo[0] = new MCargo.CargoBox(MCargo.CargoType.ShipParts, 250);
+                        pirateCargo[1] = new MCargo.CargoBox(MCargo.CargoType.Stemmater, 6750);
+                        pirateCargo[2] = new MCargo.CargoBox(MCargo.CargoType.Chemical, 7000);
 
                         for (int i = 0; i < startPirateUnits.Length; i++)
                         {
                             GameObject pirUnit = startPirateUnits[i].GetAssembledGlobalUnit(comSpawn.transform, player.ID);
-                            pirUnit.GetComponent<Unit>().CargoTransfer(gama);
+                            pirUnit.GetComponent<Unit>().CargoTransfer(pirateCargo);
                             pirUnit.AddComponent<AIPSpawn>().LoadTiersFromXMLFile(GameSettings.pathAIPlayerTiers + "CompEasy.xml"); //the pirates' AI player
                             comSpawn.transform.Translate(15, 0, 0);
                         }
